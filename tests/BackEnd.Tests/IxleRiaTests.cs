@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
+using IxleRia.RwImageCombos;
 using IxleRia.SolreLin;
 using Xunit;
 
@@ -74,6 +75,36 @@ public class IxleRiaTests
             tabs.Alignment = TabAlignment.Left;
             tabs.SelectedIndex = 1;
             tabs.Refresh();
+        }
+    }
+
+    [Fact]
+    public void ImageComboSelectsItemsAndGivesTheirText()
+    {
+        using (Form form = new Form())
+        using (ImageList images = new ImageList())
+        {
+            images.Images.Add(new Bitmap(16, 16));
+            RwImageCombo combo = new RwImageCombo { DropDownStyle = ComboBoxStyle.DropDownList, ImageList = images, AutoFitImages = true };
+            form.Controls.Add(combo);
+            form.Show();
+            combo.Items.Add(null, "SRV1\\SQL", 0);
+            RwImageComboItem second = combo.Items.Add("value", "SRV2", 0);
+            Assert.Equal("", combo.SelectedText);
+
+            combo.SelectedItem = second;
+
+            Assert.Equal(1, combo.SelectedIndex);
+            Assert.Equal("SRV2", combo.Text);
+            Assert.Equal("SRV2", combo.SelectedText);
+            Assert.Equal("SRV1\\SQL", combo.Items[0].Text);
+            using (Bitmap bmp = new Bitmap(combo.Width, combo.Height))
+            {
+                combo.DrawToBitmap(bmp, new Rectangle(Point.Empty, combo.Size));
+            }
+            combo.Items.Clear();
+            Assert.Equal(0, combo.Items.Count);
+            Assert.Equal(-1, combo.SelectedIndex);
         }
     }
 }
