@@ -419,12 +419,15 @@ namespace MekmError {
             } catch { }
 
             // The underscore variants must be replaced before the plain root. Otherwise the root
-            // would match first and leave the underscores behind.
-            return tempStacktrace
-                .Replace(SourcePath + "__", "D:\\TALBENOR\\")
-                .Replace(SourcePath + "_", "D:\\TALBENOR\\")
-                .Replace(SourcePath, "D:\\TALBENOR\\")
-                .Replace("frmMain.cs", "frmMain2.cs");
+            // would match first and leave the underscores behind. Without source paths in the
+            // stack trace (no debug information) there is no root to map.
+            if (SourcePath != null) {
+                tempStacktrace = tempStacktrace
+                    .Replace(SourcePath + "__", "D:\\TALBENOR\\")
+                    .Replace(SourcePath + "_", "D:\\TALBENOR\\")
+                    .Replace(SourcePath, "D:\\TALBENOR\\");
+            }
+            return tempStacktrace.Replace("frmMain.cs", "frmMain2.cs");
         }
 
         /// <summary>
