@@ -84,7 +84,7 @@ namespace TorroZo
             if (ServerAndInstance.ToUpperInvariant().EndsWith(@"\MSSQLSERVER"))
                 try
                 {
-                    Connection = NewSqlConnection(RENVATIX.LannezoSqlSettings.GetSqlConnectionString(ServerAndInstance.Substring(0, ServerAndInstance.Length - 12), DbName));
+                    Connection = NewSqlConnection(RENVATIX.MekmSqlSettings.GetSqlConnectionString(ServerAndInstance.Substring(0, ServerAndInstance.Length - 12), DbName));
                     Init(ref SqlServerVersion, ref SqlServerEdition);
                     // ServerInstance is set only after Init succeeds, so SqlConnectionString
                     // rebuilds the same server name that actually connected.
@@ -93,14 +93,14 @@ namespace TorroZo
                 }
                 catch
                 {
-                    Connection = NewSqlConnection(RENVATIX.LannezoSqlSettings.GetSqlConnectionString(ServerAndInstance, DbName));
+                    Connection = NewSqlConnection(RENVATIX.MekmSqlSettings.GetSqlConnectionString(ServerAndInstance, DbName));
                     Init(ref SqlServerVersion, ref SqlServerEdition);
                     ServerInstance = ServerAndInstance;
                     SqlDatabaseName = DbName;
                 }
             else
             {
-                Connection = NewSqlConnection(RENVATIX.LannezoSqlSettings.GetSqlConnectionString(ServerAndInstance, DbName));
+                Connection = NewSqlConnection(RENVATIX.MekmSqlSettings.GetSqlConnectionString(ServerAndInstance, DbName));
                 Init(ref SqlServerVersion, ref SqlServerEdition);
                 ServerInstance = ServerAndInstance;
                 SqlDatabaseName = DbName;
@@ -164,7 +164,7 @@ namespace TorroZo
             dtDefaultPath = taDefaultPath.GetData();
         }
 
-        public string SqlConnectionString { get { return RENVATIX.LannezoSqlSettings.GetSqlConnectionString(ServerInstance, SqlDatabaseName); } }
+        public string SqlConnectionString { get { return RENVATIX.MekmSqlSettings.GetSqlConnectionString(ServerInstance, SqlDatabaseName); } }
 
         /// <summary>
         /// Only the three adapters are disposed here. Connection, taDefaultPath and dtDefaultPath
