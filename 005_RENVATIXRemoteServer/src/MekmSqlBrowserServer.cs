@@ -69,7 +69,7 @@ namespace RENVATIX.Remote.Server
                             string SqlInstance = SqlInstancesEntry.Trim().ToUpper();
                             if (SqlInstance == "AUTO" || SqlInstance == "*" || SqlInstance == "")
                             {
-                                foreach (string s in LocalSqlDataSourceEnumerator.GetDataSourcesInternal())
+                                foreach (string s in RENVATIX.Remote.Client.EnumInstances.GetDataSourcesInternal())
                                 {
                                     if (buffer.Length > 0)
                                     {

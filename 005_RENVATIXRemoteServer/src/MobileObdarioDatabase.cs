@@ -83,7 +83,11 @@ namespace RENVATIX.Remote.Server
             }
             watchOpenFilesTimer = null;
 
-            SqlServerHelper.Close();
+            // The helper is null when it could not start; OnStart went on without it.
+            if (SqlServerHelper != null)
+            {
+                SqlServerHelper.Close();
+            }
             SqlServerHelper = null;
             SqlBrowser.ServerException -= ServerException;
             SqlBrowser.Close();

@@ -1,0 +1,37 @@
+using System;
+using System.IO;
+using Microsoft.Win32;
+using RENVATIX.Remote.Server;
+
+/// <summary>
+/// Writes the service's config.xml and the client's registry settings for a test.
+/// </summary>
+public static class ServiceConfig
+{
+    public static readonly string File = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "MEKMDatabase", "config.xml");
+
+    public static void Write(string sqlInstance, string sqlDatabase, int port, string errorDir)
+    {
+        MekmDatabaseSettings.ResetSettings();
+        MekmDatabaseSettings settings = MekmDatabaseSettings.Settings;
+        settings.SqlInstance = sqlInstance;
+        settings.SqlDatabase = sqlDatabase;
+        settings.UdpSqlBrowserPort = port;
+        settings.TcpNotifyServer = port;
+        settings.TcpSqlServerHelper = port + 1;
+        settings.ErrorDir = errorDir;
+        MekmDatabaseSettings.SaveSettings();
+    }
+
+    /// <summary>
+    /// Points the browser client at the service on this machine's port.
+    /// </summary>
+    public static void PointClientAt(int port)
+    {
+        using (RegistryKey key = Registry.LocalMachine.CreateSubKey("SOFTWARE\\MEKM Server"))
+        {
+            key.SetValue("MekmUdpSqlBrowserPort", port, RegistryValueKind.DWord);
+            key.SetValue("BroadcastAddress", "127.0.0.1");
+        }
+    }
+}
