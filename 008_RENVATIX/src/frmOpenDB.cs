@@ -623,7 +623,7 @@ namespace RENVATIX
 
             try
             {
-                using (MekmSmo smo = new MekmSmo(serverName))
+                using (LannezoSmo smo = new LannezoSmo(serverName))
                 {
                     string versionName = smo.SqlServerVersionName + (smo.IsExpressEdition ? " EXPRESS" : "");
                     if (serverName != RunningSqlServerVersionName_SelectedServer)
@@ -712,7 +712,7 @@ namespace RENVATIX
             List<string> names = new List<string>();
             string query = "SELECT name FROM master..sysdatabases";
 
-            using (SqlConnection connection = SqlEx.NewSqlConnection(SqlConnectionString))
+            using (SqlConnection connection = LannezoSmo.NewSqlConnection(SqlConnectionString))
             using (SqlCommand command = new SqlCommand(query, connection))
             {
                 if (IsClosed)

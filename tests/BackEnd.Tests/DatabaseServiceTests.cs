@@ -77,6 +77,7 @@ public class DatabaseServiceTests
         finally
         {
             service.DebugStop();
+            FormDriver.DetachGlobalHandlers(service);
             blocker.Stop();
         }
         Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", 19160));
@@ -87,12 +88,15 @@ public class DatabaseServiceTests
     public void NotifyServerRelaysTableChanges()
     {
         MekmTcpNotifyServer server = new MekmTcpNotifyServer(19062);
+        System.Threading.Semaphore added = new System.Threading.Semaphore(0, 3);
+        server.ClientAdded += (s, e) => added.Release();
         try
         {
             using (TcpClient a = new TcpClient("127.0.0.1", 19062))
             using (TcpClient b = new TcpClient("127.0.0.1", 19062))
             using (TcpClient c = new TcpClient("127.0.0.1", 19062))
             {
+                for (int i = 0; i < 3; i++) Assert.True(added.WaitOne(3000));
                 byte[] flags = { 0xFF, 0, 0, 0, 0, 0, 0, 1, 0x20 };
                 Send(a, flags);
                 Assert.Equal(flags, Read(b, 9));
