@@ -109,15 +109,15 @@ namespace MekmTranslator
         }
 
         /// <summary>
-        /// Translates the texts of the controls and tool strip items below, keyed by prefix and
-        /// name. Texts starting with "~" are placeholders that the code fills, and user input
+        /// Translates the texts of the named controls and tool strip items below, keyed by prefix
+        /// and name. Texts starting with "~" are placeholders that the code fills, and user input
         /// (text and combo boxes) is left alone.
         /// </summary>
         internal static void TranslateControls(string prefix, Control.ControlCollection controls)
         {
             foreach (Control control in controls)
             {
-                if (!(control is TextBoxBase) && !(control is ComboBox) && IsText(control.Text))
+                if (control.Name != "" && !(control is TextBoxBase) && !(control is ComboBox) && IsText(control.Text))
                 {
                     control.Text = Translate(prefix + control.Name, control.Text);
                 }
@@ -125,7 +125,7 @@ namespace MekmTranslator
                 {
                     foreach (ToolStripItem item in ((ToolStrip)control).Items)
                     {
-                        if (IsText(item.Text)) item.Text = Translate(prefix + item.Name, item.Text);
+                        if (item.Name != "" && IsText(item.Text)) item.Text = Translate(prefix + item.Name, item.Text);
                     }
                 }
                 TranslateControls(prefix, control.Controls);

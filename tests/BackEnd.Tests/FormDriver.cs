@@ -23,7 +23,7 @@ public static class FormDriver
     }
 
     /// <summary>
-    /// Runs answer on the first open form of type T, from a timer that also ticks inside modal
+    /// Runs answer on the first open form of exactly type T, from a timer that also ticks inside modal
     /// loops.
     /// </summary>
     public static void WhenOpen<T>(Action<T> answer) where T : Form
@@ -33,7 +33,7 @@ public static class FormDriver
         {
             foreach (Form form in Application.OpenForms)
             {
-                if (form is T && form.Visible)
+                if (form.GetType() == typeof(T) && form.Visible)
                 {
                     timer.Dispose();
                     answer((T)form);

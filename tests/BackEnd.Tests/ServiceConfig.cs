@@ -20,6 +20,7 @@ public static class ServiceConfig
         settings.TcpNotifyServer = port;
         settings.TcpSqlServerHelper = port + 1;
         settings.ErrorDir = errorDir;
+        settings.ZippedTransfer = true;
         MekmDatabaseSettings.SaveSettings();
     }
 

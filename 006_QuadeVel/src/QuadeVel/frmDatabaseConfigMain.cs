@@ -2,7 +2,7 @@ using RENVATIX;
 using RENVATIX.Remote.Client;
 using RENVATIX.Remote.Server;
 using LannezoGlobalException;
-using LannezoTranslator;
+using MekmTranslator;
 using Microsoft.Win32;
 using System;
 using System.Collections.Generic;
@@ -14,10 +14,10 @@ using System.ServiceProcess;
 using System.Windows.Forms;
 using static RENVATIX.frmInfoBox;
 using static RENVATIX.frmQuestionBox;
-using static LannezoTranslator.LannezoLanguages;
-using static LannezoTranslator.TransForm;
-using static LannezoTranslator.TransObject;
-using static LannezoTranslator.TransUserControl;
+using static MekmTranslator.MekmLanguages;
+using static MekmTranslator.TransForm;
+using static MekmTranslator.TransObject;
+using static MekmTranslator.TransUserControl;
 
 namespace QuadeVel
 {
@@ -29,7 +29,7 @@ namespace QuadeVel
         private bool changed = false;
         private Font fontKursiv;
         private Font fontRegular;
-        private LannezoDatabaseSettings settings;
+        private MekmDatabaseSettings settings;
 
         private IContainer components;
         private TableLayoutPanel tableLayoutPanel1;
@@ -60,7 +60,7 @@ namespace QuadeVel
 
         public frmDatabaseConfigMain()
         {
-            LannezoTranslator.LannezoLanguages.Programname = Path.GetFileNameWithoutExtension(Application.ExecutablePath);
+            MekmTranslator.MekmLanguages.Programname = Path.GetFileNameWithoutExtension(Application.ExecutablePath);
             // Translator-Blöcke erzeugen
             if (Debugger.IsAttached)
             {
@@ -71,16 +71,16 @@ namespace QuadeVel
                     Application.StartupPath.EndsWith(@"\bin\Release_Light") ||
                     Application.StartupPath.EndsWith(@"\bin\Debug"))
                 {
-                    LannezoLanguages.Load(Path.GetFullPath(Path.Combine(Application.StartupPath, @"..\..\..\__LannezoMain\bin\Release\lng.dat")));
+                    MekmLanguages.Load(Path.GetFullPath(Path.Combine(Application.StartupPath, @"..\..\..\__LannezoMain\bin\Release\lng.dat")));
                 }
                 else
                 {
-                    LannezoLanguages.Load(Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "lng.dat"), Properties.Resources.lng);
+                    MekmLanguages.Load(Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "lng.dat"), Properties.Resources.lng);
                 }
             }
             else
             {
-                LannezoLanguages.Load(Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "lng.dat"), Properties.Resources.lng);
+                MekmLanguages.Load(Path.Combine(Path.GetDirectoryName(Application.ExecutablePath), "lng.dat"), Properties.Resources.lng);
             }
 
             singleInstance = new SingleInstances.SingleInstance(this);
@@ -117,7 +117,7 @@ namespace QuadeVel
             LoadImages();
             ShowServiceState();
 
-            settings = LannezoDatabaseSettings.Settings;
+            settings = MekmDatabaseSettings.Settings;
 
             List<string> all = new List<string>();
 
@@ -126,7 +126,7 @@ namespace QuadeVel
             // local instances, and names are uppercased so duplicates are dropped regardless of
             // case. For example, "auto;Srv1\SQL;SRV1\sql" gives all_auto = true and the list
             // ["SRV1\SQL"]. An empty setting also counts as auto.
-            foreach (string instance in LannezoDatabaseSettings.Settings.SqlInstance.Split(';'))
+            foreach (string instance in MekmDatabaseSettings.Settings.SqlInstance.Split(';'))
             {
                 string instanceupper = instance.Trim().ToUpper();
                 if (instanceupper == "AUTO" || instanceupper == "*" || instanceupper == "")
@@ -169,7 +169,7 @@ namespace QuadeVel
             fontRegular = new Font(txtDatabaseName.Font, FontStyle.Regular);
             fontKursiv = new Font(txtDatabaseName.Font, FontStyle.Italic);
 
-            autoOpenDatabaseName = LannezoDatabaseSettings.Settings.SqlDatabase.Trim();
+            autoOpenDatabaseName = MekmDatabaseSettings.Settings.SqlDatabase.Trim();
             if (autoOpenDatabaseName == "")
             {
                 txtDatabaseName.Text = Translate("none", "keine");
@@ -179,11 +179,11 @@ namespace QuadeVel
             {
                 // The stored "server|database" form is turned back into the backslash form for
                 // display.
-                txtDatabaseName.Text = LannezoDatabaseSettings.Settings.SqlDatabase.Replace('|', '\\');
+                txtDatabaseName.Text = MekmDatabaseSettings.Settings.SqlDatabase.Replace('|', '\\');
                 txtDatabaseName.Font = fontRegular;
             }
 
-            chkAllowZipTransfer.Checked = LannezoDatabaseSettings.Settings.ZippedTransfer;
+            chkAllowZipTransfer.Checked = MekmDatabaseSettings.Settings.ZippedTransfer;
         }
 
         private void frmDatabaseConfigMain_Shown(object sender, EventArgs e)
@@ -356,16 +356,16 @@ namespace QuadeVel
         private void btnOK_Click(object sender, EventArgs e)
         {
             Cursor.Current = Cursors.WaitCursor;
-            LannezoDatabaseSettings.Settings.SqlInstance = SelectedServerInstances;
-            LannezoDatabaseSettings.Settings.SqlDatabase = autoOpenDatabaseName;
-            LannezoDatabaseSettings.Settings.ZippedTransfer = chkAllowZipTransfer.Checked;
-            LannezoDatabaseSettings.SaveSettings();
+            MekmDatabaseSettings.Settings.SqlInstance = SelectedServerInstances;
+            MekmDatabaseSettings.Settings.SqlDatabase = autoOpenDatabaseName;
+            MekmDatabaseSettings.Settings.ZippedTransfer = chkAllowZipTransfer.Checked;
+            MekmDatabaseSettings.SaveSettings();
 
             // This is cleared before the response check so that the Close() calls below do not
             // make FormClosing ask to save again.
             changed = false;
 
-            using (LannezoSqlBrowserClient browser = new LannezoSqlBrowserClient(this))
+            using (MekmSqlBrowserClient browser = new MekmSqlBrowserClient(this))
             {
                 browser.TestInstances();
 
@@ -450,7 +450,7 @@ namespace QuadeVel
                 Path.GetDirectoryName(Application.ExecutablePath).EndsWith(@"\bin\Release_Light") ||
                 Path.GetDirectoryName(Application.ExecutablePath).EndsWith(@"\bin\Debug"))
             {
-                LannezoLanguages.Save();
+                MekmLanguages.Save();
             }
         }
 

@@ -134,10 +134,10 @@ namespace SingleInstances {
             formatterProvider.TypeFilterLevel = TypeFilterLevel.Low;
             m_IpcChannel = new IpcServerChannel(properties, formatterProvider);
             ChannelServices.RegisterChannel(m_IpcChannel, false);
-            RemotingConfiguration.RegisterWellKnownServiceType(typeof(SingleInstance),
-                "SingleInstance", WellKnownObjectMode.Singleton);
             // Publishes this very object, so Receive runs against the instance holding the form
-            // and the event.
+            // and the event. No well-known type is registered for the URI as well: that would
+            // stand for a new SingleInstance, and Mono publishes it at once, so that this URI
+            // would then be in use.
             RemotingServices.Marshal(this, "SingleInstance");
         }
 
