@@ -36,7 +36,16 @@ public static class FormDriver
                 if (form.GetType() == typeof(T) && form.Visible)
                 {
                     timer.Dispose();
-                    answer((T)form);
+                    try
+                    {
+                        answer((T)form);
+                    }
+                    catch (Exception ex)
+                    {
+                        // The test's own checks fail then; the dialog must not stay open.
+                        Console.Error.WriteLine(ex);
+                        form.Close();
+                    }
                     return;
                 }
             }

@@ -5,7 +5,10 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using LannezoGlobalException;
+using IxleRia.RwImageCombos;
 using RENVATIX;
+using RENVATIX.Remote.Client;
+using RENVATIX.Remote.Server;
 using TorroZo;
 using Xunit;
 using static FormDriver;
@@ -177,6 +180,58 @@ public class OpenDbTests : IDisposable
             Assert.Equal("Archiv.1", form.txtNewDatabase.Text);
             Call(form, "SetPresetDatabaseName", "");
             Assert.Equal("Datenbank", form.txtNewDatabase.Text);
+        }
+    }
+
+    [Fact]
+    public void SearchFillsTheServerListThroughTheBrowserClient()
+    {
+        ServiceConfig.Write(SqlStandIn.Named, "", 19072, "");
+        ServiceConfig.PointClientAt(19072);
+        MekmSqlBrowserServer service = new MekmSqlBrowserServer(19072);
+        try
+        {
+            using (MekmSqlBrowserClient client = new MekmSqlBrowserClient(null))
+            using (frmOpenDB form = Shown(new frmOpenDB(false, true, "sa", SqlStandIn.Password, "", "", frmOpenDB.DbAdminTypes.Open, client, "")))
+            {
+                Assert.Equal(SqlStandIn.Named, form.SelectedHostServerInstance);
+                RwImageCombo servers = Get<RwImageCombo>(form, "iCmbServers");
+
+                WhenOpen<frmOpenDbSearchServer>(search =>
+                {
+                    Find<RadioButton>(search, r => r.Text.Contains("IP-Adresse")).Checked = true;
+                    Find<TextBox>(search, t => true).Text = "127.0.0.1";
+                    Click(search, "Suchen");
+                });
+                Click(form, "Server suchen...");
+                Pump(() => servers.SelectedText == SqlStandIn.Named);
+
+                WhenOpen<frmOpenDbSearchServer>(search => Click(search, "Suchen"));
+                WhenOpen<frmOpenDbSearchSelect>(select =>
+                {
+                    ListBox found = Find<ListBox>(select, l => true);
+                    Pump(() => found.Items.Count > 0);
+                    found.SelectedIndex = 0;
+                    Click(select, "OK");
+                });
+                Click(form, "Server suchen...");
+                Assert.Equal(SqlStandIn.Named, servers.SelectedText);
+
+                WhenOpen<frmOpenDbSearchServer>(search =>
+                {
+                    Find<RadioButton>(search, r => r.Text.Contains("Namen")).Checked = true;
+                    int box = 0;
+                    Find<TextBox>(search, t => box++ == 1).Text = "OTHER\\SQL";
+                    Click(search, "Suchen");
+                });
+                Click(form, "Server suchen...");
+                Assert.Equal("OTHER\\SQL", servers.SelectedText);
+            }
+        }
+        finally
+        {
+            service.Close();
+            Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree("SOFTWARE\\MEKM Server", false);
         }
     }
 }
