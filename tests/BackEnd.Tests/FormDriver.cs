@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -11,6 +13,46 @@ using Xunit;
 /// </summary>
 public static class FormDriver
 {
+    static readonly Dictionary<Form, DateTime> modalSince = new Dictionary<Form, DateTime>();
+    static readonly System.Threading.Timer watchdog;
+
+    static FormDriver()
+    {
+        watchdog = new System.Threading.Timer(CloseForgottenDialogs, null, 5000, 5000);
+    }
+
+    /// <summary>
+    /// A modal dialog that no test answers would stop the whole run; after a minute it is
+    /// closed, and the test that opened it fails on its own checks.
+    /// </summary>
+    static void CloseForgottenDialogs(object state)
+    {
+        Form[] forms;
+        try
+        {
+            forms = Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToArray();
+        }
+        catch (InvalidOperationException)
+        {
+            return;
+        }
+        lock (modalSince)
+        {
+            foreach (Form form in forms)
+            {
+                if (!modalSince.ContainsKey(form))
+                {
+                    modalSince[form] = DateTime.Now;
+                }
+                else if (DateTime.Now - modalSince[form] > TimeSpan.FromMinutes(1))
+                {
+                    Console.Error.WriteLine("closing the forgotten dialog " + form.Text);
+                    form.BeginInvoke(new Action(form.Close));
+                }
+            }
+        }
+    }
+
     public static void Pump(Func<bool> done, int timeoutMs = 10000)
     {
         Stopwatch watch = Stopwatch.StartNew();

@@ -191,41 +191,46 @@ public class OpenDbTests : IDisposable
         MekmSqlBrowserServer service = new MekmSqlBrowserServer(19072);
         try
         {
-            using (MekmSqlBrowserClient client = new MekmSqlBrowserClient(null))
-            using (frmOpenDB form = Shown(new frmOpenDB(false, true, "sa", SqlStandIn.Password, "", "", frmOpenDB.DbAdminTypes.Open, client, "")))
+            // The product's client raises its events on the thread of the window it is given.
+            using (Form main = new Form())
+            using (MekmSqlBrowserClient client = new MekmSqlBrowserClient(main))
             {
-                Assert.Equal(SqlStandIn.Named, form.SelectedHostServerInstance);
-                RwImageCombo servers = Get<RwImageCombo>(form, "iCmbServers");
-
-                WhenOpen<frmOpenDbSearchServer>(search =>
+                main.Show();
+                using (frmOpenDB form = Shown(new frmOpenDB(false, true, "sa", SqlStandIn.Password, "", "", frmOpenDB.DbAdminTypes.Open, client, "")))
                 {
-                    Find<RadioButton>(search, r => r.Text.Contains("IP-Adresse")).Checked = true;
-                    Find<TextBox>(search, t => true).Text = "127.0.0.1";
-                    Click(search, "Suchen");
-                });
-                Click(form, "Server suchen...");
-                Pump(() => servers.SelectedText == SqlStandIn.Named);
+                    Assert.Equal(SqlStandIn.Named, form.SelectedHostServerInstance);
+                    RwImageCombo servers = Get<RwImageCombo>(form, "iCmbServers");
 
-                WhenOpen<frmOpenDbSearchServer>(search => Click(search, "Suchen"));
-                WhenOpen<frmOpenDbSearchSelect>(select =>
-                {
-                    ListBox found = Find<ListBox>(select, l => true);
-                    Pump(() => found.Items.Count > 0);
-                    found.SelectedIndex = 0;
-                    Click(select, "OK");
-                });
-                Click(form, "Server suchen...");
-                Assert.Equal(SqlStandIn.Named, servers.SelectedText);
+                    WhenOpen<frmOpenDbSearchServer>(search =>
+                    {
+                        Find<RadioButton>(search, r => r.Text.Contains("IP-Adresse")).Checked = true;
+                        Find<TextBox>(search, t => true).Text = "127.0.0.1";
+                        Click(search, "Suchen");
+                    });
+                    Click(form, "Server suchen...");
+                    Pump(() => servers.SelectedText == SqlStandIn.Named);
 
-                WhenOpen<frmOpenDbSearchServer>(search =>
-                {
-                    Find<RadioButton>(search, r => r.Text.Contains("Namen")).Checked = true;
-                    int box = 0;
-                    Find<TextBox>(search, t => box++ == 1).Text = "OTHER\\SQL";
-                    Click(search, "Suchen");
-                });
-                Click(form, "Server suchen...");
-                Assert.Equal("OTHER\\SQL", servers.SelectedText);
+                    WhenOpen<frmOpenDbSearchServer>(search => Click(search, "Suchen"));
+                    WhenOpen<frmOpenDbSearchSelect>(select =>
+                    {
+                        ListBox found = Find<ListBox>(select, l => true);
+                        Pump(() => found.Items.Count > 0);
+                        found.SelectedIndex = 0;
+                        Click(select, "OK");
+                    });
+                    Click(form, "Server suchen...");
+                    Assert.Equal(SqlStandIn.Named, servers.SelectedText);
+
+                    WhenOpen<frmOpenDbSearchServer>(search =>
+                    {
+                        Find<RadioButton>(search, r => r.Text.Contains("Namen")).Checked = true;
+                        int box = 0;
+                        Find<TextBox>(search, t => box++ == 1).Text = "OTHER\\SQL";
+                        Click(search, "Suchen");
+                    });
+                    Click(form, "Server suchen...");
+                    Assert.Equal("OTHER\\SQL", servers.SelectedText);
+                }
             }
         }
         finally
