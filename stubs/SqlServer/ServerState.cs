@@ -27,6 +27,15 @@ namespace SqlServerStandIn
         [XmlIgnore]
         public string FileName;
 
+        /// <summary>
+        /// HOST for the default instance, else HOST\INSTANCE.
+        /// </summary>
+        [XmlIgnore]
+        public string ServerName
+        {
+            get { return InstanceName == "MSSQLSERVER" ? Environment.MachineName : Environment.MachineName + "\\" + InstanceName; }
+        }
+
         public static ServerState Load(string fileName)
         {
             ServerState state;

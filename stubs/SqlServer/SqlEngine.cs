@@ -189,7 +189,7 @@ namespace SqlServerStandIn
                 case "productversion": return State.Version;
                 case "instancename": return State.InstanceName;
                 case "machinename": return Environment.MachineName;
-                case "servername": return State.InstanceName == "MSSQLSERVER" ? Environment.MachineName : Environment.MachineName + "\\" + State.InstanceName;
+                case "servername": return State.ServerName;
                 case "instancedefaultdatapath": return State.DataPath.TrimEnd('/', '\\') + "/";
                 default: return null;
             }

@@ -186,8 +186,8 @@ namespace SqlServerStandIn
         /// </summary>
         private void PreLogin(BinaryWriter w)
         {
-            string[] v = Engine.State.Version.Split('.');
-            byte[] version = { byte.Parse(v[0]), byte.Parse(v[1]), (byte)(int.Parse(v[2]) >> 8), (byte)int.Parse(v[2]), 0, 0 };
+            byte[] version = new byte[6];
+            VersionBytes().CopyTo(version, 0);
             byte[][] options = { version, new byte[] { 0x02 }, new byte[] { 0x00 }, new byte[0], new byte[] { 0x00 } };
             int offset = options.Length * 5 + 1;
             for (int i = 0; i < options.Length; i++)
@@ -228,16 +228,24 @@ namespace SqlServerStandIn
             EnvChange(w, 1, Chars(session.Database), Chars("master"));
             EnvChange(w, 7, Bytes(Collation), Bytes(new byte[0]));
             EnvChange(w, 4, Chars(packetSize.ToString()), Chars("4096"));
-            string[] v = Engine.State.Version.Split('.');
             byte[] name = Chars("Microsoft SQL Server");
             w.Write((byte)0xAD);
             w.Write((ushort)(1 + 4 + name.Length + 4));
             w.Write((byte)1);
             w.Write(new byte[] { 0x74, 0x00, 0x00, 0x04 });
             w.Write(name);
-            w.Write(new byte[] { byte.Parse(v[0]), byte.Parse(v[1]), (byte)(int.Parse(v[2]) >> 8), (byte)int.Parse(v[2]) });
+            w.Write(VersionBytes());
             Done(w, 0xFD, 0, 0);
             return true;
+        }
+
+        /// <summary>
+        /// The version as PRELOGIN and LOGINACK carry it: major, minor, build (big-endian).
+        /// </summary>
+        private byte[] VersionBytes()
+        {
+            string[] v = Engine.State.Version.Split('.');
+            return new byte[] { byte.Parse(v[0]), byte.Parse(v[1]), (byte)(int.Parse(v[2]) >> 8), (byte)int.Parse(v[2]) };
         }
 
         private static int HeadersLength(byte[] m)
@@ -427,7 +435,7 @@ namespace SqlServerStandIn
         private void Error(BinaryWriter w, SqlServerError ex)
         {
             byte[] message = Ucs2.GetBytes(ex.Message);
-            byte[] server = Chars(Engine.State.InstanceName == "MSSQLSERVER" ? Environment.MachineName : Environment.MachineName + "\\" + Engine.State.InstanceName);
+            byte[] server = Chars(Engine.State.ServerName);
             w.Write((byte)0xAA);
             w.Write((ushort)(4 + 1 + 1 + 2 + message.Length + server.Length + 1 + 4));
             w.Write(ex.Number);
