@@ -380,7 +380,7 @@ namespace IxleRia.SolreLin
                     }
 
                     // A set ImageKey is looked up after the index, so it wins when both are set.
-                    if (tabPage.ImageKey != "")
+                    if (!string.IsNullOrEmpty(tabPage.ImageKey))
                     {
                         image = ImageListSelected.Images[tabPage.ImageKey] ?? ImageList.Images[tabPage.ImageKey];
                     }
@@ -392,7 +392,7 @@ namespace IxleRia.SolreLin
                         image = ImageList.Images[tabPage.ImageIndex];
                     }
 
-                    if (tabPage.ImageKey != "")
+                    if (!string.IsNullOrEmpty(tabPage.ImageKey))
                     {
                         image = ImageList.Images[tabPage.ImageKey];
                     }
@@ -492,7 +492,7 @@ namespace IxleRia.SolreLin
                         image = ImageListSelected.Images[tabPage.ImageIndex] ?? ImageList.Images[tabPage.ImageIndex];
                     }
 
-                    if (tabPage.ImageKey != "")
+                    if (!string.IsNullOrEmpty(tabPage.ImageKey))
                     {
                         image = ImageListSelected.Images[tabPage.ImageKey] ?? ImageList.Images[tabPage.ImageKey];
                     }
@@ -504,7 +504,7 @@ namespace IxleRia.SolreLin
                         image = ImageList.Images[tabPage.ImageIndex];
                     }
 
-                    if (tabPage.ImageKey != "")
+                    if (!string.IsNullOrEmpty(tabPage.ImageKey))
                     {
                         image = ImageList.Images[tabPage.ImageKey];
                     }

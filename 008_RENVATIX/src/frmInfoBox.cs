@@ -53,6 +53,7 @@ namespace RENVATIX
             layout.Controls.Add(content, 1, 0);
             buttons.AutoSize = true;
             buttons.FlowDirection = FlowDirection.RightToLeft;
+            buttons.WrapContents = false;
             buttons.Anchor = AnchorStyles.Right;
             layout.Controls.Add(buttons, 1, 1);
             Controls.Add(layout);

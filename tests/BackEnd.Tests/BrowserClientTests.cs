@@ -46,8 +46,10 @@ public class BrowserClientTests
     public void EnumeratorListsTheInstancesInTheRegistry()
     {
         const string key = @"SOFTWARE\Microsoft\Microsoft SQL Server\Instance Names\SQL";
+        object defaultInstance;
         using (RegistryKey instances = Registry.LocalMachine.CreateSubKey(key))
         {
+            defaultInstance = instances.GetValue("MSSQLSERVER");
             instances.SetValue("MSSQLSERVER", "MSSQL13.MSSQLSERVER");
             instances.SetValue("ENUMTEST", "MSSQL15.ENUMTEST");
         }
@@ -62,6 +64,7 @@ public class BrowserClientTests
             using (RegistryKey instances = Registry.LocalMachine.CreateSubKey(key))
             {
                 instances.DeleteValue("ENUMTEST");
+                if (defaultInstance == null) instances.DeleteValue("MSSQLSERVER");
             }
         }
     }

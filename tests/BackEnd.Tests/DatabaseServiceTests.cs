@@ -9,11 +9,14 @@ using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Channels.Tcp;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text;
+using Microsoft.Win32;
 using RENVATIX.Remote.Server;
 using Xunit;
 
 public class DatabaseServiceTests
 {
+    const string InstancesKey = @"SOFTWARE\Microsoft\Microsoft SQL Server\Instance Names\SQL";
+
     static string Ask(int port, params byte[] flags)
     {
         using (UdpClient client = new UdpClient(0, AddressFamily.InterNetwork))
@@ -127,6 +130,10 @@ public class DatabaseServiceTests
         string host = Environment.MachineName.ToUpperInvariant();
         ServiceConfig.Write("auto;" + host + "\\MEKMTEST", host + "\\MEKMTEST|mekmKunden", 19064, "");
         MekmSqlBrowserServer server = new MekmSqlBrowserServer(19064);
+        using (RegistryKey key = Registry.LocalMachine.CreateSubKey(InstancesKey))
+        {
+            key.SetValue("SVCTEST", "MSSQL15.SVCTEST");
+        }
         try
         {
             string[] local = RENVATIX.Remote.Client.EnumInstances.GetDataSourcesInternal().Select(s => s.ToUpperInvariant()).ToArray();
@@ -136,6 +143,10 @@ public class DatabaseServiceTests
         finally
         {
             server.Close();
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(InstancesKey))
+            {
+                key.DeleteValue("SVCTEST");
+            }
         }
     }
 

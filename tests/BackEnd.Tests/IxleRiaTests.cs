@@ -55,7 +55,9 @@ public class IxleRiaTests
         using (Form form = new Form())
         using (ImageList images = new ImageList())
         {
-            images.Images.Add(new Bitmap(16, 16));
+            Bitmap red = new Bitmap(16, 16);
+            using (Graphics g = Graphics.FromImage(red)) g.Clear(Color.Red);
+            images.Images.Add(red);
             RwGroupBox group = new RwGroupBox { Text = "Dienst:", Dock = DockStyle.Top, Height = 80 };
             RwImageTabControl tabs = new RwImageTabControl { ImageList = images, Dock = DockStyle.Fill, TabOutsideBackColor = Color.Gray };
             tabs.TabPages.Add(new TabPage { ImageIndex = 0 });
@@ -70,6 +72,12 @@ public class IxleRiaTests
                 using (Bitmap bmp = new Bitmap(control.Width, control.Height))
                 {
                     control.DrawToBitmap(bmp, new Rectangle(Point.Empty, control.Size));
+                    if (control == tabs)
+                    {
+                        // A tab set by ImageIndex alone shows its image (Mono gives it a null ImageKey).
+                        Rectangle tab = tabs.GetTabRect(0);
+                        Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(tab.X + tab.Width / 2, tab.Y + tab.Height / 2).ToArgb());
+                    }
                 }
             }
             tabs.Alignment = TabAlignment.Left;

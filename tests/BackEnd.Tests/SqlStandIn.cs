@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Microsoft.Win32;
 using RENVATIX;
 using SqlServerStandIn;
 
@@ -37,7 +38,27 @@ public static class SqlStandIn
         });
         state.Restores.Add(new Restore { DestinationDatabaseName = "mekmInfo", RestoreDate = new DateTime(2026, 3, 2, 8, 30, 0) });
         state.AddSystemObjects();
+        const string instancesKey = @"SOFTWARE\Microsoft\Microsoft SQL Server\Instance Names\SQL";
+        bool registered;
+        using (RegistryKey key = Registry.LocalMachine.CreateSubKey(instancesKey))
+        {
+            registered = key.GetValue(instance) != null;
+        }
         Program.Start(state);
+        // The registration that Start makes as an installed server does is taken back at the
+        // end of the run, so no instance without a server is left in the registry.
+        if (!registered)
+        {
+            EventHandler unregister = (s, e) =>
+            {
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(instancesKey))
+                {
+                    key.DeleteValue(instance, false);
+                }
+            };
+            AppDomain.CurrentDomain.DomainUnload += unregister;
+            AppDomain.CurrentDomain.ProcessExit += unregister;
+        }
         return state;
     }
 
