@@ -10,6 +10,21 @@ public static class ServiceConfig
 {
     public static readonly string File = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "MEKMDatabase", "config.xml");
 
+    /// <summary>
+    /// The config.xml that was there before the tests is put back at the end of the run.
+    /// </summary>
+    static ServiceConfig()
+    {
+        string original = System.IO.File.Exists(File) ? System.IO.File.ReadAllText(File) : null;
+        EventHandler restore = (s, e) =>
+        {
+            if (original != null) System.IO.File.WriteAllText(File, original);
+            else System.IO.File.Delete(File);
+        };
+        AppDomain.CurrentDomain.DomainUnload += restore;
+        AppDomain.CurrentDomain.ProcessExit += restore;
+    }
+
     public static void Write(string sqlInstance, string sqlDatabase, int port, string errorDir)
     {
         MekmDatabaseSettings.ResetSettings();
