@@ -45,9 +45,8 @@ public class BrowserClientTests
     [Fact]
     public void EnumeratorListsTheInstancesInTheRegistry()
     {
-        const string key = @"SOFTWARE\Microsoft\Microsoft SQL Server\Instance Names\SQL";
         object defaultInstance;
-        using (RegistryKey instances = Registry.LocalMachine.CreateSubKey(key))
+        using (RegistryKey instances = Registry.LocalMachine.CreateSubKey(SqlStandIn.InstancesKey))
         {
             defaultInstance = instances.GetValue("MSSQLSERVER");
             instances.SetValue("MSSQLSERVER", "MSSQL13.MSSQLSERVER");
@@ -61,7 +60,7 @@ public class BrowserClientTests
         }
         finally
         {
-            using (RegistryKey instances = Registry.LocalMachine.CreateSubKey(key))
+            using (RegistryKey instances = Registry.LocalMachine.CreateSubKey(SqlStandIn.InstancesKey))
             {
                 instances.DeleteValue("ENUMTEST");
                 if (defaultInstance == null) instances.DeleteValue("MSSQLSERVER");

@@ -15,8 +15,6 @@ using Xunit;
 
 public class DatabaseServiceTests
 {
-    const string InstancesKey = @"SOFTWARE\Microsoft\Microsoft SQL Server\Instance Names\SQL";
-
     static string Ask(int port, params byte[] flags)
     {
         using (UdpClient client = new UdpClient(0, AddressFamily.InterNetwork))
@@ -130,7 +128,7 @@ public class DatabaseServiceTests
         string host = Environment.MachineName.ToUpperInvariant();
         ServiceConfig.Write("auto;" + host + "\\MEKMTEST", host + "\\MEKMTEST|mekmKunden", 19064, "");
         MekmSqlBrowserServer server = new MekmSqlBrowserServer(19064);
-        using (RegistryKey key = Registry.LocalMachine.CreateSubKey(InstancesKey))
+        using (RegistryKey key = Registry.LocalMachine.CreateSubKey(SqlStandIn.InstancesKey))
         {
             key.SetValue("SVCTEST", "MSSQL15.SVCTEST");
         }
@@ -143,7 +141,7 @@ public class DatabaseServiceTests
         finally
         {
             server.Close();
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(InstancesKey))
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(SqlStandIn.InstancesKey))
             {
                 key.DeleteValue("SVCTEST");
             }

@@ -12,13 +12,12 @@ using static FormDriver;
 
 public class QuadeVelTests : IDisposable
 {
-    const string InstancesKey = @"SOFTWARE\Microsoft\Microsoft SQL Server\Instance Names\SQL";
     static readonly string Host = Environment.MachineName.ToUpperInvariant();
     frmDatabaseConfigMain form;
 
     public QuadeVelTests()
     {
-        using (RegistryKey key = Registry.LocalMachine.CreateSubKey(InstancesKey))
+        using (RegistryKey key = Registry.LocalMachine.CreateSubKey(SqlStandIn.InstancesKey))
         {
             key.SetValue("CFGTEST", "MSSQL15.CFGTEST");
         }
@@ -32,7 +31,7 @@ public class QuadeVelTests : IDisposable
         ((IDisposable)single).Dispose();
         DetachGlobalHandlers(Get<object>(form, "catchGlobalException"));
         form.Dispose();
-        using (RegistryKey key = Registry.LocalMachine.CreateSubKey(InstancesKey))
+        using (RegistryKey key = Registry.LocalMachine.CreateSubKey(SqlStandIn.InstancesKey))
         {
             key.DeleteValue("CFGTEST");
         }

@@ -22,7 +22,6 @@ public static class ServiceConfig
             else System.IO.File.Delete(File);
         };
         AppDomain.CurrentDomain.DomainUnload += restore;
-        AppDomain.CurrentDomain.ProcessExit += restore;
     }
 
     public static void Write(string sqlInstance, string sqlDatabase, int port, string errorDir)

@@ -12,6 +12,10 @@ using SqlServerStandIn;
 public static class SqlStandIn
 {
     public const string Password = "StandIn-sa1";
+    /// <summary>
+    /// Where an installed SQL Server registers its instances.
+    /// </summary>
+    public const string InstancesKey = @"SOFTWARE\Microsoft\Microsoft SQL Server\Instance Names\SQL";
     public static readonly string Host = Environment.MachineName.ToUpperInvariant();
     public static readonly string Named = Host + "\\MEKMTEST";
     public static readonly string DataPath = Path.Combine(Path.GetTempPath(), "standin-" + Guid.NewGuid().ToString("N"));
@@ -38,9 +42,8 @@ public static class SqlStandIn
         });
         state.Restores.Add(new Restore { DestinationDatabaseName = "mekmInfo", RestoreDate = new DateTime(2026, 3, 2, 8, 30, 0) });
         state.AddSystemObjects();
-        const string instancesKey = @"SOFTWARE\Microsoft\Microsoft SQL Server\Instance Names\SQL";
         bool registered;
-        using (RegistryKey key = Registry.LocalMachine.CreateSubKey(instancesKey))
+        using (RegistryKey key = Registry.LocalMachine.CreateSubKey(InstancesKey))
         {
             registered = key.GetValue(instance) != null;
         }
@@ -51,13 +54,12 @@ public static class SqlStandIn
         {
             EventHandler unregister = (s, e) =>
             {
-                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(instancesKey))
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(InstancesKey))
                 {
                     key.DeleteValue(instance, false);
                 }
             };
             AppDomain.CurrentDomain.DomainUnload += unregister;
-            AppDomain.CurrentDomain.ProcessExit += unregister;
         }
         return state;
     }
