@@ -75,7 +75,9 @@ public static class FormDriver
         {
             foreach (Form form in Application.OpenForms)
             {
-                if (form.GetType() == typeof(T) && form.Visible)
+                // A form waits while a dialog it opened is shown: an answer that pumps messages
+                // inside that dialog's modal loop would hold the loop open.
+                if (form.GetType() == typeof(T) && form.Visible && !Application.OpenForms.Cast<Form>().Any(f => f.Owner == form && f.Modal && f.Visible))
                 {
                     timer.Dispose();
                     try

@@ -160,23 +160,14 @@ public class QuadeVelTests : IDisposable
             Find<TextBox>(auth, t => t.UseSystemPasswordChar).Text = SqlStandIn.Password;
             Click(auth, "OK");
         });
-        // The answer waits for the list. Inside the login's modal loop it would hold that loop open,
-        // so while the login is shown it only waits for its next turn.
-        Action<frmOpenDB> choose = null;
-        choose = open =>
+        WhenOpen<frmOpenDB>(open =>
         {
-            if (Application.OpenForms.Cast<Form>().Any(f => f is frmSqlAuthentification && f.Visible))
-            {
-                WhenOpen(choose);
-                return;
-            }
             DataGridView grid = Get<DataGridView>(open, "dgvDB");
             Pump(() => grid.Rows.Cast<DataGridViewRow>().Any(r => (string)r.Cells[1].Value == "Kunden"));
             grid.ClearSelection();
             grid.Rows.Cast<DataGridViewRow>().First(r => (string)r.Cells[1].Value == "Kunden").Selected = true;
             Get<Button>(open, "btnOK").PerformClick();
-        };
-        WhenOpen(choose);
+        });
         Get<Button>(form, "btnSelectDatabaseName").PerformClick();
         Assert.Equal(SqlStandIn.Named + "\\Kunden", Get<TextBox>(form, "txtDatabaseName").Text);
         Assert.Equal(SqlStandIn.Named + "|Kunden", Get<string>(form, "autoOpenDatabaseName"));
