@@ -48,6 +48,7 @@ namespace RENVATIX.Remote.Server
         private bool sending = false;
         private ulong tableChangedFlags = 0;
         private ulong receivingTableChangedFlags;
+        private bool changeFlagReceiving = false;
         private bool Disposing;
 
         public event System.EventHandler ConnectionClosed;
@@ -57,6 +58,7 @@ namespace RENVATIX.Remote.Server
         private TcpClient tcpClient;
         private AsyncCallback ReceiveCallback;
         private AsyncCallback SendCallback;
+        private AsyncCallback PingCallback;
         private byte[] sendbuffer;
         private byte[] data;
         private int bytenum;
@@ -69,6 +71,7 @@ namespace RENVATIX.Remote.Server
 
             ReceiveCallback = new AsyncCallback(ReceiveMessage);
             SendCallback = new AsyncCallback(SendComplete);
+            PingCallback = new AsyncCallback(PingComplete);
 
             tcpClient.GetStream().BeginRead(data, 0, data.Length, ReceiveCallback, null);
 
@@ -175,12 +178,27 @@ namespace RENVATIX.Remote.Server
             }
 
         }
+        // The ping answer has its own buffer and completion, so it neither overwrites a pending
+        // flag message nor clears its sending flag.
+        private void PingComplete(IAsyncResult ar)
+        {
+            try
+            {
+                lock (SyncStream)
+                {
+                    tcpClient.GetStream().EndWrite(ar);
+                }
+            }
+            catch (Exception)
+            {
+                Close();
+            }
+        }
 
         private void ReceiveMessage(IAsyncResult ar)
         {
             try
             {
-                bool changeFlagReceiving = false;
                 int i;
                 int DatabaeIDStart = -2;
 
@@ -197,14 +215,37 @@ namespace RENVATIX.Remote.Server
                 }
                 for (i = 0; i < NumberOfBytesReceived; i++)
                 {
-                    if (data[i] == 0xFD)
+                    // The eight value bytes of a change flag message are taken as they are, even
+                    // where one equals a control byte; the message may end in a later read.
+                    if (changeFlagReceiving)
                     {
-                        sendbuffer[0] = 0xFD;
-                        sendbuffer[1] = 0x06;
-                        sendbuffer[2] = 0x00;
+                        receivingTableChangedFlags += data[i];
+                        if (bytenum >= 7)
+                        {
+                            // Update received --> Send to all other clients.
+                            lock (LockClients)
+                            {
+                                foreach (MekmTcpTableChangeObject o in Clients)
+                                {
+                                    if (!object.ReferenceEquals(o, this)) // do not re-send own table changes
+                                    {
+                                        o.AddChangeFlag(receivingTableChangedFlags);
+                                    }
+                                }
+                            }
+                            changeFlagReceiving = false;
+                        }
+                        else
+                        {
+                            receivingTableChangedFlags <<= 8;
+                        }
+                        bytenum++;
+                    }
+                    else if (data[i] == 0xFD)
+                    {
                         lock (SyncStream)
                         {
-                            tcpClient.GetStream().BeginWrite(sendbuffer, 0, 3, SendCallback, null);
+                            tcpClient.GetStream().BeginWrite(new byte[] { 0xFD, 0x06, 0x00 }, 0, 3, PingCallback, null);
                         }
                         break;
                     }
@@ -234,7 +275,10 @@ namespace RENVATIX.Remote.Server
                                     {
                                         Clients.Remove(this);
                                     }
-                                    ClientsPerDatabase.Add(this);
+                                    if (!ClientsPerDatabase.Contains(this))
+                                    {
+                                        ClientsPerDatabase.Add(this);
+                                    }
                                 }
                             }
                             else
@@ -259,30 +303,6 @@ namespace RENVATIX.Remote.Server
                         {
                             MobileObdarioDatabase.ResetSqlServerHelper = true;
                         }
-                    }
-                    else if (changeFlagReceiving)
-                    {
-                        receivingTableChangedFlags += data[i];
-                        if (bytenum >= 7)
-                        {
-                            // Update received --> Send to all other clients.
-                            lock (LockClients)
-                            {
-                                foreach (MekmTcpTableChangeObject o in Clients)
-                                {
-                                    if (!object.ReferenceEquals(o, this)) // do not re-send own table changes
-                                    {
-                                        o.AddChangeFlag(receivingTableChangedFlags);
-                                    }
-                                }
-                            }
-                            changeFlagReceiving = false;
-                        }
-                        else
-                        {
-                            receivingTableChangedFlags <<= 8;
-                        }
-                        bytenum++;
                     }
                 }
 

@@ -28,12 +28,15 @@ namespace RENVATIX.Remote.Server
         {
             if (udpBroadcast != null)
             {
+                // The field is cleared first, so the callback that the close completes starts no
+                // new receive on the closed client.
+                UdpClient client = udpBroadcast;
+                udpBroadcast = null;
                 try
                 {
-                    udpBroadcast.Close();
+                    client.Close();
                 }
                 catch (Exception) { }
-                udpBroadcast = null;
             }
         }
         /// <summary>
@@ -107,9 +110,10 @@ namespace RENVATIX.Remote.Server
                         FromDataFormatter.Serialize(FromStream, buffer.ToString());
 
                         IPEndPoint SendTo = new IPEndPoint(e.Address, ReturnPort);
-                        UdpClient sendPort = new UdpClient(); // nicht vorhandenen Port waehlen
-                        sendPort.Send(FromBuffer, (int)FromStream.Position, SendTo);
-                        sendPort.Close();
+                        using (UdpClient sendPort = new UdpClient()) // nicht vorhandenen Port waehlen
+                        {
+                            sendPort.Send(FromBuffer, (int)FromStream.Position, SendTo);
+                        }
                     }
                 }
                 catch (Exception ex)

@@ -15,7 +15,7 @@ namespace RENVATIX.Remote.Server
         public MekmSqlServerHelper(int Port)
         {
             BinaryServerFormatterSinkProvider provider = new BinaryServerFormatterSinkProvider();
-            provider.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Full;
+            provider.TypeFilterLevel = System.Runtime.Serialization.Formatters.TypeFilterLevel.Low;
 
             IDictionary properties = new System.Collections.Hashtable();
             properties["port"] = Port;

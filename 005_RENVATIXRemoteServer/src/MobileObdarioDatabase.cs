@@ -79,18 +79,27 @@ namespace RENVATIX.Remote.Server
         {
             if (watchOpenFilesTimer != null)
             {
-                watchOpenFilesTimer.Dispose();
+                // Waits for a running callback, so that no helper reset races with the close below.
+                using (ManualResetEvent timerDisposed = new ManualResetEvent(false))
+                {
+                    watchOpenFilesTimer.Dispose(timerDisposed);
+                    timerDisposed.WaitOne();
+                }
             }
             watchOpenFilesTimer = null;
 
-            // The helper is null when it could not start; OnStart went on without it.
+            // The helper and the browser are null when they could not start; OnStart went on
+            // without them.
             if (SqlServerHelper != null)
             {
                 SqlServerHelper.Close();
             }
             SqlServerHelper = null;
-            SqlBrowser.ServerException -= ServerException;
-            SqlBrowser.Close();
+            if (SqlBrowser != null)
+            {
+                SqlBrowser.ServerException -= ServerException;
+                SqlBrowser.Close();
+            }
             SqlBrowser = null;
 
             TcpNotifyServer.Close();
@@ -104,7 +113,10 @@ namespace RENVATIX.Remote.Server
                 ResetSqlServerHelper = false;
                 try
                 {
-                    SqlServerHelper.Close();
+                    if (SqlServerHelper != null)
+                    {
+                        SqlServerHelper.Close();
+                    }
                     SqlServerHelper = null;
                     SqlServerHelper = new MekmSqlServerHelper(MekmDatabaseSettings.Settings.TcpSqlServerHelper);
                 }

@@ -99,6 +99,11 @@ namespace RENVATIX.Remote.Server
                             return false;
                         }
                     }
+                    // An installed service that is already stopped is removed as well.
+                    else if (serviceController.Status == ServiceControllerStatus.Stopped)
+                    {
+                        return true;
+                    }
                 }
             }
             catch (Exception)

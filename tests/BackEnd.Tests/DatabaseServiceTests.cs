@@ -86,6 +86,34 @@ public class DatabaseServiceTests
     }
 
     [Fact]
+    public void ServiceWithoutItsBrowserRetriesTheHelperOnResetAndStops()
+    {
+        string errors = Path.Combine(Path.GetTempPath(), "mekm-errors-" + Guid.NewGuid().ToString("N"));
+        ServiceConfig.Write("SRV9\\SQL", "", 19170, errors);
+        MekmDatabaseSettings.Settings.UdpSqlBrowserPort = 70000;
+        MekmDatabaseSettings.SaveSettings();
+        MobileObdarioDatabase service = new MobileObdarioDatabase();
+        service.DebugStart(new string[0]);
+        try
+        {
+            // The browser could not start, and the helper after it was not made.
+            Assert.Contains("ArgumentOutOfRangeException", File.ReadAllText(Directory.GetFiles(errors).Single()));
+            MobileObdarioDatabase.ResetSqlServerHelper = true;
+            FormDriver.Pump(() => Directory.GetFiles(errors).Length == 2);
+            string reset = File.ReadAllText(Directory.GetFiles(errors).OrderBy(f => f).Last());
+            Assert.DoesNotContain("NullReferenceException", reset);
+            Assert.Contains("MekmSqlServerHelper", reset);
+        }
+        finally
+        {
+            service.DebugStop();
+            FormDriver.DetachGlobalHandlers(service);
+        }
+        Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", 19170));
+        Directory.Delete(errors, true);
+    }
+
+    [Fact]
     public void NotifyServerRelaysTableChanges()
     {
         MekmTcpNotifyServer server = new MekmTcpNotifyServer(19062);
@@ -102,6 +130,12 @@ public class DatabaseServiceTests
                 Send(a, flags);
                 Assert.Equal(flags, Read(b, 9));
                 Assert.Equal(flags, Read(c, 9));
+                Assert.True(Silent(a));
+                // A value byte that equals a control byte is part of the flags.
+                byte[] controls = { 0xFF, 0, 0, 0, 0, 0, 0xFF, 0xFD, 0xFC };
+                Send(a, controls);
+                Assert.Equal(controls, Read(b, 9));
+                Assert.Equal(controls, Read(c, 9));
                 Assert.True(Silent(a));
 
                 byte[] database = Encoding.ASCII.GetBytes(Convert.ToBase64String(Encoding.UTF8.GetBytes("mekmKunden")));
