@@ -572,12 +572,13 @@ namespace MekmError {
         }
 
         /// <summary>
-        /// Holds each queued instance until its callback has raised the response event.
+        /// Holds each queued instance until its callback has raised its event, or has found
+        /// sending switched off.
         /// </summary>
         private static List<MekmErrorApi> ErrorApiList = new List<MekmErrorApi>();
 
         public void ReportErrorAsync() {
-            ErrorApiList.Add(this); //because of HashCode in MekmGlobalError are the same for a match call, the older Object is replaced in the Dictionary and can be remove from the list
+            lock (ErrorApiList) ErrorApiList.Add(this); //because of HashCode in MekmGlobalError are the same for a match call, the older Object is replaced in the Dictionary and can be remove from the list
             ThreadPool.QueueUserWorkItem(ReportErrorCallback, this);
         }
 
@@ -589,18 +590,22 @@ namespace MekmError {
             string solution;
             try {
                 string[] result = ReportErrorAsync(true, StackTrace, Message, Count, ApiErrorType, SourceCompany, _MekmVersion, _DriverVersion, _OsVersion, _ReporterName, _ReporterEmail, _ApiEnabled);
-                if (MekmLanguages.LanguageID == "de") {
+                if (result == null) {
+                    // Sending is switched off (ApiEnabled 0 or 1): there is no response to raise.
+                    solution = null;
+                } else if (MekmLanguages.LanguageID == "de") {
                     solution = result[1];
                 } else {
                     solution = result[2];
                 }
             } catch (Exception ex) {
                 OnErrorException(ex);
+                lock (ErrorApiList) ErrorApiList.Remove(this);
                 return;
             }
-            OnErrorResponse(solution);
+            if (solution != null) OnErrorResponse(solution);
             try {
-                ErrorApiList.Remove(state as MekmErrorApi);
+                lock (ErrorApiList) ErrorApiList.Remove(state as MekmErrorApi);
             } catch { }
         }
 

@@ -52,6 +52,15 @@ public class MekmErrorApiTests : IDisposable
         }
     }
 
+    /// <summary>
+    /// The queued reports that MekmErrorApi still holds.
+    /// </summary>
+    static int Queued()
+    {
+        object list = typeof(MekmErrorApi).GetField("ErrorApiList", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        lock (list) return ((System.Collections.ICollection)list).Count;
+    }
+
     [Fact]
     public void ReportErrorReturnsHashSolutionsAndIssueKey()
     {
@@ -98,6 +107,17 @@ public class MekmErrorApiTests : IDisposable
         Assert.True(done.WaitOne(20000));
         Assert.IsType<MekmErrorApiException>(failure);
         Assert.Equal(ServiceUri, MekmErrorApi.ApiUri);
+        FormDriver.Pump(() => Queued() == 0);
+
+        // Switched off, a report raises nothing and is let go.
+        failure = null;
+        MekmErrorApi off = new MekmErrorApi(new Control(), "trace", "refused", 1, ApiErrorTypes.ErrorBox, SourceCompanyTypes.OBRELIA, "", "", MekmGlobalSettings.AutoSendErrorMailTypes.Off);
+        off.ReportErrorException += (s, e) => failure = e.Ex;
+        off.ReportErrorResponse += (s, e) => solution = null;
+        off.ReportErrorAsync();
+        FormDriver.Pump(() => Queued() == 0);
+        Assert.Null(failure);
+        Assert.NotNull(solution);
     }
 
     [Fact]
