@@ -142,9 +142,9 @@ namespace IxleRia.SolreLin
             int headlineWidth = System.Windows.Forms.TextRenderer.MeasureText(g, Text, HeadlineFont).Width;
             const int Left = 6;
             // Vertical centre of the headline text, where the top border line runs. For example,
-            // FontHeight 15 gives Middle 8, a border line at y 7 and a headline band 18 pixels
-            // high (Middle * 2 + 2).
-            int Middle = FontHeight / 2 + 1;
+            // a headline font 15 pixels high gives Middle 8, a border line at y 7 and a headline
+            // band 18 pixels high (Middle * 2 + 2).
+            int Middle = HeadlineFont.Height / 2 + 1;
             // With a border, only the strip above the line takes the outside color; the rest is
             // the box's BackColor.
             if (BorderVisible)

@@ -39,9 +39,9 @@ namespace IxleRia.SolreLin
             SizeMode = TabSizeMode.Fixed;
             ItemSize = new Size(32, 32);
 
-            // Assigned through the properties so their brushes exist before the first paint.
-            TabBackColorSelected = Color.White;
-            TabBackColor = Color.LightGray;
+            // Assigned to the fields; their brushes are made below, before the first paint.
+            tabBackColorSelected = Color.White;
+            tabBackColor = Color.LightGray;
 
             if (tabOutsideBackColor != Color.Empty)
             {
@@ -81,6 +81,11 @@ namespace IxleRia.SolreLin
             {
                 tabBackBrushSelected.Dispose();
                 tabBackBrushSelected = null;
+            }
+            if (panelBackBrush != null)
+            {
+                panelBackBrush.Dispose();
+                panelBackBrush = null;
             }
         }
 
@@ -376,7 +381,7 @@ namespace IxleRia.SolreLin
                 {
                     if (tabPage.ImageIndex != -1)
                     {
-                        image = ImageListSelected.Images[tabPage.ImageIndex] ?? ImageList.Images[tabPage.ImageIndex];
+                        image = (tabPage.ImageIndex < ImageListSelected.Images.Count ? ImageListSelected.Images[tabPage.ImageIndex] : null) ?? ImageList.Images[tabPage.ImageIndex];
                     }
 
                     // A set ImageKey is looked up after the index, so it wins when both are set.
@@ -489,7 +494,7 @@ namespace IxleRia.SolreLin
                 {
                     if (tabPage.ImageIndex != -1)
                     {
-                        image = ImageListSelected.Images[tabPage.ImageIndex] ?? ImageList.Images[tabPage.ImageIndex];
+                        image = (tabPage.ImageIndex < ImageListSelected.Images.Count ? ImageListSelected.Images[tabPage.ImageIndex] : null) ?? ImageList.Images[tabPage.ImageIndex];
                     }
 
                     if (!string.IsNullOrEmpty(tabPage.ImageKey))
@@ -565,7 +570,7 @@ namespace IxleRia.SolreLin
                             attr.SetColorMatrix(new ColorMatrix(clr));
                             switch (Alignment)
                             {
-                                case TabAlignment.Top:
+                                case TabAlignment.Right:
                                     g.DrawImage(image, new Rectangle(ix - dx, iy, image.Width, image.Height), 0, 0, image.Width, image.Height, GraphicsUnit.Pixel, attr);
                                     break;
                                 default:

@@ -36,6 +36,13 @@ namespace IxleRia.SolreLin
             }
         }
 
+        protected override void OnFontChanged(System.EventArgs e)
+        {
+            // The wrapping was measured with the old font, so the width cache is cleared.
+            lastFormattedWidth = -1;
+            base.OnFontChanged(e);
+        }
+
         protected override void OnPaint(PaintEventArgs e)
         {
             // Wraps to the client width minus padding before the base label draws.

@@ -46,6 +46,15 @@ public class IxleRiaTests
             Assert.Equal("Datenbankverbindungskonfigurationsdatei", label.Text);
             Assert.True(size.Height >= 3 * label.Font.Height, "height " + size.Height);
             Assert.True(size.Width <= 60);
+
+            // A new font wraps the text anew, as a label made with that font does.
+            label.Font = new Font(label.Font.FontFamily, label.Font.Size * 2);
+            using (RwLabel fresh = new RwLabel { MaximumSize = label.MaximumSize, Font = label.Font })
+            {
+                form.Controls.Add(fresh);
+                fresh.Text = label.Text;
+                Assert.Equal(fresh.GetPreferredSize(Size.Empty), label.GetPreferredSize(Size.Empty));
+            }
         }
     }
 
@@ -58,8 +67,10 @@ public class IxleRiaTests
             Bitmap red = new Bitmap(16, 16);
             using (Graphics g = Graphics.FromImage(red)) g.Clear(Color.Red);
             images.Images.Add(red);
-            RwGroupBox group = new RwGroupBox { Text = "Dienst:", Dock = DockStyle.Top, Height = 80 };
-            RwImageTabControl tabs = new RwImageTabControl { ImageList = images, Dock = DockStyle.Fill, TabOutsideBackColor = Color.Gray };
+            RwGroupBox group = new RwGroupBox { Text = "Dienst:", Dock = DockStyle.Top, Height = 80, OutsideColor = Color.Red, BackColor = Color.Blue };
+            group.HeadlineFont = new Font(group.Font.FontFamily, group.Font.Size * 3);
+            // A selected image list without the tab's image falls back to ImageList.
+            RwImageTabControl tabs = new RwImageTabControl { ImageList = images, ImageListSelected = new ImageList(), Dock = DockStyle.Fill, TabOutsideBackColor = Color.Gray };
             tabs.TabPages.Add(new TabPage { ImageIndex = 0 });
             tabs.TabPages.Add(new TabPage { ImageIndex = 0 });
             form.Controls.Add(tabs);
@@ -77,6 +88,11 @@ public class IxleRiaTests
                         // A tab set by ImageIndex alone shows its image (Mono gives it a null ImageKey).
                         Rectangle tab = tabs.GetTabRect(0);
                         Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(tab.X + tab.Width / 2, tab.Y + tab.Height / 2).ToArgb());
+                    }
+                    else
+                    {
+                        // The headline band is as high as the headline font.
+                        Assert.Equal(Color.Red.ToArgb(), bmp.GetPixel(group.Width - 2, group.HeadlineFont.Height - 1).ToArgb());
                     }
                 }
             }
