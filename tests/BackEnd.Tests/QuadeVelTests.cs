@@ -177,3 +177,29 @@ public class QuadeVelTests : IDisposable
         Assert.Equal("", Get<string>(form, "autoOpenDatabaseName"));
     }
 }
+
+public class SingleInstanceTests
+{
+    [Fact]
+    public void SecondCopyThatCannotReachTheFirstShowsTheErrorOnce()
+    {
+        // The name of the mutex that a first copy holds.
+        string name = Application.ExecutablePath.ToLower().Replace(@"\", "_").Replace("/", "_").Replace(":", "_") + "_" + Environment.UserName;
+        using (System.Threading.Mutex first = new System.Threading.Mutex(false, name))
+        using (Form main = new Form { Text = "Konfigurator" })
+        {
+            int errors = 0;
+            WhenOpen<frmErrorBox>(box => { errors++; box.Close(); });
+            Type type = typeof(frmDatabaseConfigMain).Assembly.GetType("SingleInstances.SingleInstance");
+            using ((IDisposable)Activator.CreateInstance(type, main))
+            {
+                Assert.Equal(1, errors);
+            }
+        }
+        // Mono names the client channel as the server channel that a later first copy registers.
+        foreach (var channel in System.Runtime.Remoting.Channels.ChannelServices.RegisteredChannels.OfType<System.Runtime.Remoting.Channels.Ipc.IpcClientChannel>())
+        {
+            System.Runtime.Remoting.Channels.ChannelServices.UnregisterChannel(channel);
+        }
+    }
+}

@@ -107,7 +107,7 @@ namespace QuadeVel
           if (e.Message.ToLower().Trim() == "not found")
             return false;
 
-          if (e.GetHashCode() == 41149443)
+          if (e is ManagementException && ((ManagementException)e).ErrorCode == ManagementStatus.NotFound)
             return false;
 
           throw (e);
@@ -134,14 +134,21 @@ namespace QuadeVel
       inputParameters["ServiceDependencies"] = null;
       try
       {
-        ManagementBaseObject result = svcClass.InvokeMethod("create", inputParameters, null);
-        // Enum.Parse accepts any numeric string, so a code outside the enum still comes back as a
-        // plain number instead of throwing.
-        return (ReturnValue)Enum.Parse(typeof(ReturnValue), result["ReturnValue"].ToString());
+        using (ManagementBaseObject result = svcClass.InvokeMethod("create", inputParameters, null))
+        {
+          // Enum.Parse accepts any numeric string, so a code outside the enum still comes back as
+          // a plain number instead of throwing.
+          return (ReturnValue)Enum.Parse(typeof(ReturnValue), result["ReturnValue"].ToString());
+        }
       }
       catch (Exception ex)
       {
         throw (ex);
+      }
+      finally
+      {
+        inputParameters.Dispose();
+        svcClass.Dispose();
       }
     }
     public void UninstallService()

@@ -456,6 +456,11 @@ namespace QuadeVel
 
         private void chkAllowZipTransfer_CheckedChanged(object sender, EventArgs e)
         {
+            // Loading the stored value is no change.
+            if (chkAllowZipTransfer.Checked != MekmDatabaseSettings.Settings.ZippedTransfer)
+            {
+                changed = true;
+            }
             btnOK.Enabled = true;
         }
 

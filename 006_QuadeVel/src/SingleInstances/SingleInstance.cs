@@ -142,8 +142,11 @@ namespace SingleInstances {
         }
 
         bool Send(bool showerror, string[] args) {
-            // Each call registers a fresh client channel; Send runs at most twice per start.
-            ChannelServices.RegisterChannel(new IpcClientChannel(), false);
+            // The client channel is registered once; a second Send uses it again.
+            IpcClientChannel clientChannel = new IpcClientChannel();
+            if (ChannelServices.GetChannel(clientChannel.ChannelName) == null) {
+                ChannelServices.RegisterChannel(clientChannel, false);
+            }
 
             SingleInstance si;
             try {
