@@ -114,6 +114,8 @@ namespace TorroZo
             SqlInstanceName = (si.Length >= 2) ? si[1] : "MSSQLSERVER";
             this.Connection = Connection;
             Init(ref SqlServerVersion, ref SqlServerEdition);
+            ServerInstance = Connection.DataSource;
+            SqlDatabaseName = Connection.Database;
         }
 
         /// <summary>
@@ -395,7 +397,7 @@ namespace TorroZo
         /// <summary>
         /// The role is created only when no database principal of that name exists. The permissions
         /// are then granted each time, joined as one statement, e.g. ("SELECT", "INSERT") on R
-        /// gives "GRANT SELECT, INSERT TO R". Permissions and Role are inserted as written.
+        /// gives "GRANT SELECT, INSERT TO [R]". Permissions are inserted as written.
         /// </summary>
         public void CreateDatabaseRole(string Role, params string[] Permissions)
         {
@@ -421,7 +423,7 @@ namespace TorroZo
                     sb.Append(perm);
                 }
                 sb.Append(" TO ");
-                sb.Append(Role);
+                sb.Append("[" + QuoteIdentifier(Role) + "]");
                 using (SqlCommand cmd = new SqlCommand(sb.ToString(), Connection))
                     cmd.ExecuteNonQuery();
             }
@@ -767,6 +769,10 @@ namespace TorroZo
         public string GetBackupMoveFileList(string backupfilename, string newpathname)
         {
             StringBuilder sb = new StringBuilder();
+            // The second and later secondary data and log files get a number, so that no two
+            // files are moved to the same path.
+            int secondaryFiles = 0;
+            int logFiles = 0;
             ConnectionState InitialState = Connection.State;
             if ((Connection.State & ConnectionState.Open) != ConnectionState.Open) Connection.Open();
             try
@@ -800,13 +806,13 @@ namespace TorroZo
                                     else
                                     {
                                         if (sb.Length > 0) sb.AppendLine(",");
-                                        sb.Append(String.Format("MOVE '{0}' TO '{1}'", QuoteLiteral(dr["LogicalName"].ToString()), QuoteLiteral(newpathname + ".ndf")));
+                                        sb.Append(String.Format("MOVE '{0}' TO '{1}'", QuoteLiteral(dr["LogicalName"].ToString()), QuoteLiteral(newpathname + (++secondaryFiles > 1 ? "_" + secondaryFiles : "") + ".ndf")));
                                     }
                                 }
                                 else if (dr["Type"].ToString().ToUpperInvariant().StartsWith("L"))
                                 {
                                     if (sb.Length > 0) sb.AppendLine(",");
-                                    sb.Append(String.Format("MOVE '{0}' TO '{1}'", QuoteLiteral(dr["LogicalName"].ToString()), QuoteLiteral(newpathname + "_log.ldf")));
+                                    sb.Append(String.Format("MOVE '{0}' TO '{1}'", QuoteLiteral(dr["LogicalName"].ToString()), QuoteLiteral(newpathname + "_log" + (++logFiles > 1 ? "_" + logFiles : "") + ".ldf")));
                                 }
                         }
                 }
@@ -1000,8 +1006,7 @@ namespace TorroZo
                         if (r.name.ToLower().EndsWith(yUser))
                         {
                             Console.WriteLine("found");
-                            ServerLoginRename(r.name, User);
-                            login_check = "";
+                            login_check = ServerLoginRename(r.name, User);
                             break;
                         }
                     }

@@ -155,7 +155,9 @@ public class LannezoSmoTests
             string moves = smo.GetBackupMoveFileList("/backups/kunden.bak", "/data/mekmNeu");
             Assert.Equal("MOVE 'Kunden' TO '/data/mekmNeu.mdf'," + Environment.NewLine
                 + "MOVE 'Kunden_2' TO '/data/mekmNeu.ndf'," + Environment.NewLine
-                + "MOVE 'Kunden_log' TO '/data/mekmNeu_log.ldf'", moves);
+                + "MOVE 'Kunden_log' TO '/data/mekmNeu_log.ldf'," + Environment.NewLine
+                + "MOVE 'Kunden_3' TO '/data/mekmNeu_2.ndf'," + Environment.NewLine
+                + "MOVE 'Kunden_log2' TO '/data/mekmNeu_log_2.ldf'", moves);
             Assert.Throws<SqlException>(() => smo.GetBackupMoveFileList("/backups/missing.bak", "/data/x"));
         }
     }

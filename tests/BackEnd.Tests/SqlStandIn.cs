@@ -38,6 +38,8 @@ public static class SqlStandIn
                 new DbFile { FileId = 1, Type = 0, LogicalName = "Kunden", FileGroupName = "PRIMARY" },
                 new DbFile { FileId = 3, Type = 0, LogicalName = "Kunden_2", FileGroupName = "ARCHIV" },
                 new DbFile { FileId = 2, Type = 1, LogicalName = "Kunden_log" },
+                new DbFile { FileId = 4, Type = 0, LogicalName = "Kunden_3", FileGroupName = "ARCHIV" },
+                new DbFile { FileId = 5, Type = 1, LogicalName = "Kunden_log2" },
             },
         });
         state.Restores.Add(new Restore { DestinationDatabaseName = "mekmInfo", RestoreDate = new DateTime(2026, 3, 2, 8, 30, 0) });
