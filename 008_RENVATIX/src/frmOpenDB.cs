@@ -693,7 +693,9 @@ namespace RENVATIX
                             }
                             else
                             {
+                                // The list is read again once the SQL login is answered.
                                 PostDatabaseNamesResult(state, "GetSqlAuth\n" + ex.Message);
+                                return;
                             }
                         }
                     }
