@@ -600,8 +600,7 @@ namespace MekmError {
                 }
             } catch (Exception ex) {
                 OnErrorException(ex);
-                lock (ErrorApiList) ErrorApiList.Remove(this);
-                return;
+                solution = null;
             }
             if (solution != null) OnErrorResponse(solution);
             try {

@@ -58,7 +58,6 @@ namespace RENVATIX.Remote.Server
         private TcpClient tcpClient;
         private AsyncCallback ReceiveCallback;
         private AsyncCallback SendCallback;
-        private AsyncCallback PingCallback;
         private byte[] sendbuffer;
         private byte[] data;
         private int bytenum;
@@ -71,7 +70,6 @@ namespace RENVATIX.Remote.Server
 
             ReceiveCallback = new AsyncCallback(ReceiveMessage);
             SendCallback = new AsyncCallback(SendComplete);
-            PingCallback = new AsyncCallback(PingComplete);
 
             tcpClient.GetStream().BeginRead(data, 0, data.Length, ReceiveCallback, null);
 
@@ -151,7 +149,7 @@ namespace RENVATIX.Remote.Server
 
                 lock (SyncStream)
                 {
-                    tcpClient.GetStream().BeginWrite(sendbuffer, 0, cnt, SendCallback, null);
+                    tcpClient.GetStream().BeginWrite(sendbuffer, 0, cnt, SendCallback, sendbuffer);
                 }
             }
             catch
@@ -174,25 +172,13 @@ namespace RENVATIX.Remote.Server
             }
             finally
             {
-                sending = false;
-            }
-
-        }
-        // The ping answer has its own buffer and completion, so it neither overwrites a pending
-        // flag message nor clears its sending flag.
-        private void PingComplete(IAsyncResult ar)
-        {
-            try
-            {
-                lock (SyncStream)
+                // Only a flag message clears the flag; the ping answer has a buffer of its own.
+                if (ar.AsyncState == sendbuffer)
                 {
-                    tcpClient.GetStream().EndWrite(ar);
+                    sending = false;
                 }
             }
-            catch (Exception)
-            {
-                Close();
-            }
+
         }
 
         private void ReceiveMessage(IAsyncResult ar)
@@ -245,7 +231,7 @@ namespace RENVATIX.Remote.Server
                     {
                         lock (SyncStream)
                         {
-                            tcpClient.GetStream().BeginWrite(new byte[] { 0xFD, 0x06, 0x00 }, 0, 3, PingCallback, null);
+                            tcpClient.GetStream().BeginWrite(new byte[] { 0xFD, 0x06, 0x00 }, 0, 3, SendCallback, null);
                         }
                         break;
                     }
