@@ -37,10 +37,10 @@ namespace MekmError {
         public static string ApiUri = "http://incident.example/api/";
         private static string ApiUriExceptionreport { get { return MekmErrorApi.ApiUri + "exceptionreport"; } }
         /// <summary>
-        /// 0 or 1 sends nothing. 2 sends with an empty reporter. 3 also lets SetReporter override
-        /// the name and email.
+        /// Off or Ask sends nothing. Anonymous sends with an empty reporter. Named also lets
+        /// SetReporter override the name and email.
         /// </summary>
-        private static MekmGlobalSettings.AutoSendErrorMailTypes ApiEnabled = 0;
+        private static MekmGlobalSettings.AutoSendErrorMailTypes ApiEnabled = MekmGlobalSettings.AutoSendErrorMailTypes.Off;
 
         #region Reporter Informations
 
@@ -210,8 +210,8 @@ namespace MekmError {
         }
 
         public static void SetReporterToDefault() {
-            //can't set when autoSendErrorMail = 0, 1, 2
-            if ((int)MekmErrorApi.ApiEnabled <= 2) {
+            //can't set when autoSendErrorMail = Off, Ask, Anonymous
+            if (MekmErrorApi.ApiEnabled <= MekmGlobalSettings.AutoSendErrorMailTypes.Anonymous) {
                 _actualReporterName = "";
                 _actualReporterEmail = "";
             } else {
@@ -222,9 +222,9 @@ namespace MekmError {
         }
 
         public static void SetReporter(string reporterName, string reporterEmail) {
-            // Only exactly 3 accepts a custom reporter. Every other value falls back to the
+            // Only Named accepts a custom reporter. Every other value falls back to the
             // defaults.
-            if ((int)ApiEnabled == 3) {
+            if (ApiEnabled == MekmGlobalSettings.AutoSendErrorMailTypes.Named) {
                 MekmErrorApi._actualReporterName = reporterName;
                 MekmErrorApi._actualReporterEmail = reporterEmail;
                 MekmErrorApi.IsDefaultReporter = false;
@@ -258,12 +258,12 @@ namespace MekmError {
 
         /// <summary>
         /// This call blocks despite its name. Async only selects the proxy search type, and it is
-        /// true when called from the pool thread. Returns null for ApiEnabled 0 or 1. Otherwise
+        /// true when called from the pool thread. Returns null for ApiEnabled Off or Ask. Otherwise
         /// returns [StacktraceHash, German solution, English solution, IssueKey], with missing
         /// fields as "". Failures throw MekmErrorProxyRequiredException or MekmErrorApiException.
         /// </summary>
         public static string[] ReportErrorAsync(bool Async, string stackTrace, string message, int count, ApiErrorTypes apiErrorType, SourceCompanyTypes sourceCompany, string mekmVersion, string driverVersion, string osVersion, string reporterName, string reporterEmail, MekmGlobalSettings.AutoSendErrorMailTypes ApiEnabled) {
-            if ((int)ApiEnabled <= 1) {
+            if (ApiEnabled <= MekmGlobalSettings.AutoSendErrorMailTypes.Ask) {
                 return null;
             }
 
@@ -313,7 +313,7 @@ namespace MekmError {
                 .Replace("\n", " >> "));
 
             // Renaming these anonymous properties changes the JSON keys that are sent.
-            // SourceCompany 0 goes out as an empty string, and ReportDate is local time.
+            // SourceCompany unknown goes out as an empty string, and ReportDate is local time.
             string json = Newtonsoft.Json.JsonConvert.SerializeObject(new {
                 Protokoll = Application.ProductName,
                 MekmVersion = mekmVersion,
@@ -321,7 +321,7 @@ namespace MekmError {
                 OSVersion = osVersion,
                 Count = count,
                 Type = apiErrorType.ToString(),
-                SourceCompany = ((int)sourceCompany == 0 ? "" : sourceCompany.ToString()),
+                SourceCompany = (sourceCompany == SourceCompanyTypes.unknown ? "" : sourceCompany.ToString()),
                 ReporterName = reporterName,
                 ReporterEmail = reporterEmail,
                 ReportDate = DateTime.Now,
@@ -347,7 +347,7 @@ namespace MekmError {
                 // The helper may replace ApiUri through ref. Success or NoNewDir retries once at
                 // the current address. Proxy results abort, and any other result wraps the first
                 // error.
-                switch (MekmGlobalHttp.GetNewIncidentApiDir(null, Async ? default(MekmGlobalHttp.MekmGlobalHttpProxySearchType) : MekmGlobalHttp.MekmGlobalHttpProxySearchType.RemoteRepeat, ref MekmErrorApi.ApiUri)) {
+                switch (MekmGlobalHttp.GetNewIncidentApiDir(null, Async ? MekmGlobalHttp.MekmGlobalHttpProxySearchType.Silent : MekmGlobalHttp.MekmGlobalHttpProxySearchType.RemoteRepeat, ref MekmErrorApi.ApiUri)) {
                     case MekmGlobalHttp.NewGlobalMekmHttpDirResult.Success:
                     case MekmGlobalHttp.NewGlobalMekmHttpDirResult.NoNewDir:
                             try {
@@ -591,7 +591,7 @@ namespace MekmError {
             try {
                 string[] result = ReportErrorAsync(true, StackTrace, Message, Count, ApiErrorType, SourceCompany, _MekmVersion, _DriverVersion, _OsVersion, _ReporterName, _ReporterEmail, _ApiEnabled);
                 if (result == null) {
-                    // Sending is switched off (ApiEnabled 0 or 1): there is no response to raise.
+                    // Sending is switched off (ApiEnabled Off or Ask): there is no response to raise.
                     solution = null;
                 } else if (MekmLanguages.LanguageID == "de") {
                     solution = result[1];

@@ -6,7 +6,6 @@ namespace MekmError {
     /// </summary>
     public class MekmErrorProxyRequiredException : Exception {
         public MekmErrorProxyRequiredException() {
-            return;
         }
     }
 }
