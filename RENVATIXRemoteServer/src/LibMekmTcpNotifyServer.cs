@@ -186,12 +186,12 @@ namespace RENVATIX.Remote.Server
             try
             {
                 int i;
-                int DatabaeIDStart = -2;
+                int DatabaseIDStart = -2;
 
                 int NumberOfBytesReceived;
                 lock (SyncStream)
                 {
-                    NumberOfBytesReceived = (int)tcpClient.GetStream().EndRead(ar);
+                    NumberOfBytesReceived = tcpClient.GetStream().EndRead(ar);
                 }
 
                 if (NumberOfBytesReceived < 1)
@@ -237,7 +237,7 @@ namespace RENVATIX.Remote.Server
                     }
                     else if (data[i] == 0xFC || data[i] == 0xFB)
                     {
-                        DatabaeIDStart = i;
+                        DatabaseIDStart = i;
                     }
                     else if (data[i] == 0xFF)
                     {
@@ -246,13 +246,13 @@ namespace RENVATIX.Remote.Server
                         receivingTableChangedFlags = 0;
                         continue;
                     }
-                    else if (DatabaeIDStart >= 0)
+                    else if (DatabaseIDStart >= 0)
                     {
                         if (data[i] == 0x00)
                         {
-                            if (data[DatabaeIDStart] == 0xFC)
+                            if (data[DatabaseIDStart] == 0xFC)
                             {
-                                try { DatabaseID = Encoding.ASCII.GetString(data, DatabaeIDStart + 1, i - DatabaeIDStart - 1); }
+                                try { DatabaseID = Encoding.ASCII.GetString(data, DatabaseIDStart + 1, i - DatabaseIDStart - 1); }
                                 catch { DatabaseID = ""; }
 
                                 lock (LockClients)
@@ -277,13 +277,13 @@ namespace RENVATIX.Remote.Server
                                         {
                                             if (o.DatabaseID == DatabaseID)
                                             {
-                                                o.AddChangeFlag(data, DatabaeIDStart + 1, i);
+                                                o.AddChangeFlag(data, DatabaseIDStart + 1, i);
                                             }
                                         }
                                     }
                                 }
                             }
-                            DatabaeIDStart = -2;
+                            DatabaseIDStart = -2;
                         }
                         else if (data[i] == 0xEF)
                         {

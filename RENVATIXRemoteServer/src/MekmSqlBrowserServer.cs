@@ -60,7 +60,7 @@ namespace RENVATIX.Remote.Server
                     if (data.Length >= 2)
                     {
                         int ReturnPort = (data[0] << 8) + data[1];
-                        bool PasswordRequest = (data.Length >= 3 && data[2] == (byte)'*');
+                        bool DatabaseRequest = (data.Length >= 3 && data[2] == (byte)'*');
                         if (data.Length >= 4 && data[3] == (byte)'+')
                         {
                             MekmDatabaseSettings.ResetSettings();
@@ -93,7 +93,7 @@ namespace RENVATIX.Remote.Server
                                     buffer.Append("::");
                                 }
 
-                                if (PasswordRequest && MekmDatabaseSettings.Settings.SqlDatabase.ToUpper().StartsWith(SqlInstance + "|"))
+                                if (DatabaseRequest && MekmDatabaseSettings.Settings.SqlDatabase.ToUpper().StartsWith(SqlInstance + "|"))
                                 {
                                     buffer.Append(MekmDatabaseSettings.Settings.SqlDatabase.ToUpper());
                                 }
