@@ -166,17 +166,17 @@ namespace RENVATIX.Remote.Server
     private static MekmDatabaseSettings GetAppSettings()
     {
       MekmDatabaseSettings val = null;
-      XmlSerializer ser2 = null;
+      XmlSerializer serializer = null;
       try
       {
         FileInfo info = new FileInfo(ConfigFileName);
         if (info.Exists)
         {
-          ser2 = new XmlSerializer(typeof(MekmDatabaseSettings));
-          using (FileStream s2 = info.OpenRead())
+          serializer = new XmlSerializer(typeof(MekmDatabaseSettings));
+          using (FileStream stream = info.OpenRead())
           {
-            val = (MekmDatabaseSettings) ser2.Deserialize(s2);
-            s2.Close();
+            val = (MekmDatabaseSettings) serializer.Deserialize(stream);
+            stream.Close();
           }
         }
         else
@@ -192,10 +192,10 @@ namespace RENVATIX.Remote.Server
             {
               Directory.CreateDirectory(dir);
             }
-            ser2 = new XmlSerializer(typeof(MekmDatabaseSettings));
+            serializer = new XmlSerializer(typeof(MekmDatabaseSettings));
             using (StreamWriter writer = new StreamWriter(ConfigFileName, false))
             {
-              ser2.Serialize(writer, val);
+              serializer.Serialize(writer, val);
               writer.Close();
             }
             try
@@ -254,10 +254,10 @@ namespace RENVATIX.Remote.Server
         // Checked before writing, because the StreamWriter creates the file and afterwards it
         // would always exist.
         bool new_file = !File.Exists(filename);
-        XmlSerializer ser2 = new XmlSerializer(typeof(MekmDatabaseSettings));
+        XmlSerializer serializer = new XmlSerializer(typeof(MekmDatabaseSettings));
         using (StreamWriter writer = new StreamWriter(filename, false))
         {
-          ser2.Serialize(writer, Settings);
+          serializer.Serialize(writer, Settings);
           writer.Close();
         }
         // Access rights are added only when this call created the file.
