@@ -6,28 +6,28 @@ namespace RENVATIX
 {
     public static class SqlFormIcons
     {
-        static Dictionary<String, Icon> iconCash = new Dictionary<string, Icon>();
+        static Dictionary<String, Icon> iconCache = new Dictionary<string, Icon>();
         const string iconPath = "RENVATIX.Icons.";
         static int iconHeight = 24;
 
         private static Icon GetIcon(string name)
         {
             // Icons not found in the cache are loaded once at the current iconHeight.
-            if (iconCash.ContainsKey(name))
-                return iconCash[name];
+            if (iconCache.ContainsKey(name))
+                return iconCache[name];
             else
             {
                 Icon icon = new Icon(typeof(SqlFormIcons).Assembly.GetManifestResourceStream(iconPath + name + ".ico"), iconHeight, iconHeight);
-                iconCash.Add(name, icon);
+                iconCache.Add(name, icon);
                 return icon;
             }
         }
 
         private static void PreloadIcons()
         {
-            iconCash.Clear();
-            // The 4 is the length of ".ico". A resource named "RENVATIX.Icons.DB.ico" is 18 chars, so
-            // n is 16 and Substring(12, 2) yields "DB".
+            iconCache.Clear();
+            // The 4 is the length of ".ico". A resource named "RENVATIX.Icons.DB.ico" is 21 chars, so
+            // n is 19 and Substring(15, 2) yields "DB".
             int n = iconPath.Length + 4;
             foreach (string iconId in typeof(SqlFormIcons).Assembly.GetManifestResourceNames())
             {
@@ -36,7 +36,7 @@ namespace RENVATIX
                     if (iconId.StartsWith(iconPath) && iconId.EndsWith(".ICO", System.StringComparison.OrdinalIgnoreCase))
                     {
                         Icon icon = new Icon(typeof(SqlFormIcons).Assembly.GetManifestResourceStream(iconId), iconHeight, iconHeight);
-                        iconCash.Add(iconId.Substring(iconPath.Length, iconId.Length - n), icon);
+                        iconCache.Add(iconId.Substring(iconPath.Length, iconId.Length - n), icon);
                     }
                 }
             }
@@ -50,8 +50,8 @@ namespace RENVATIX
                 SqlFormIcons.iconHeight = value;
                 // Icons handed out before a size change are disposed here, so callers must fetch
                 // them again afterwards.
-                foreach (Icon icon in iconCash.Values) icon.Dispose();
-                iconCash.Clear();
+                foreach (Icon icon in iconCache.Values) icon.Dispose();
+                iconCache.Clear();
                 PreloadIcons();
             }
         }

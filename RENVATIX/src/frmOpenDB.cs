@@ -69,7 +69,7 @@ namespace RENVATIX
         private string ThisServersOnly = "";
         private bool forceBackup = false;
         private string oldPresetDbName = "";
-        private volatile string RunningSqlServerVersionName_SelectedDatabase = "";
+        private volatile string RunningSqlServerVersionName_SelectedHost = "";
         private volatile string RunningSqlServerVersionName_SelectedServer = "";
         private volatile string SqlServerVersionName = null;
         private volatile string SqlServerFreeSpace = null;
@@ -316,7 +316,7 @@ namespace RENVATIX
                 foreach (string server in ThisServersOnly.Split(';'))
                 {
                     ExistingServerInstances.Add(server);
-                    iCmbServers.Items.Add((object)null, server, 0);
+                    iCmbServers.Items.Add(null, server, 0);
                 }
                 try
                 {
@@ -331,7 +331,7 @@ namespace RENVATIX
             else if (AutoOpenSqlServerName.Contains("\\"))
             {
                 ExistingServerInstances.Add(AutoOpenSqlServerName);
-                iCmbServers.Items.Add((object)null, AutoOpenSqlServerName, 0);
+                iCmbServers.Items.Add(null, AutoOpenSqlServerName, 0);
                 try
                 {
                     iCmbServers.SelectedIndex = 0;
@@ -357,7 +357,7 @@ namespace RENVATIX
             else if (LastDbServer != "")
             {
                 ExistingServerInstances.Add(LastDbServer);
-                iCmbServers.Items.Add((object)null, LastDbServer, 0);
+                iCmbServers.Items.Add(null, LastDbServer, 0);
                 try
                 {
                     iCmbServers.SelectedIndex = 0;
@@ -397,7 +397,7 @@ namespace RENVATIX
                         SearchSelect.AddServer(instance);
 
                     ExistingServerInstances.Add(instance);
-                    RwImageComboItem item = iCmbServers.Items.Add((object)null, instance, 0);
+                    RwImageComboItem item = iCmbServers.Items.Add(null, instance, 0);
                     try
                     {
                         if ((searchMode == frmOpenDbSearchServer.SearchModes.IP || searchMode == frmOpenDbSearchServer.SearchModes.HostName) && e.Instances.Length == 1)
@@ -480,7 +480,7 @@ namespace RENVATIX
             lblSqlServerVersionName.Text = "";
             lblSqlServerFreeSpace.Text = "";
             RunningSqlServerVersionName_SelectedServer = SelectedServer;
-            RunningSqlServerVersionName_SelectedDatabase = SelectedHostServerInstance.Contains("::") ? "" : SelectedHost;
+            RunningSqlServerVersionName_SelectedHost = SelectedHostServerInstance.Contains("::") ? "" : SelectedHost;
             IsOldServer = false;
 
             ThreadPool.QueueUserWorkItem(GetDatabaseNames, SelectedServer);
@@ -968,7 +968,7 @@ namespace RENVATIX
                             if (!ExistingServerInstances.Contains(searchServer.ServerName))
                             {
                                 ExistingServerInstances.Add(searchServer.ServerName);
-                                RwImageComboItem item = iCmbServers.Items.Add((object)null, searchServer.ServerName, 0);
+                                RwImageComboItem item = iCmbServers.Items.Add(null, searchServer.ServerName, 0);
                                 try
                                 {
                                     lock (iCmbServers)
