@@ -588,8 +588,7 @@ namespace TorroZo
                 {
                     command.CommandType = CommandType.StoredProcedure;
                     command.CommandTimeout = 60; // 1 minutes
-                    SqlDataAdapter da;
-                    using (da = new SqlDataAdapter(command))
+                    using (SqlDataAdapter da = new SqlDataAdapter(command))
                         using (DataSet ds = new DataSet())
                         {
                             da.Fill(ds);
@@ -787,8 +786,7 @@ namespace TorroZo
                     command.CommandText = "RESTORE FILELISTONLY FROM DISK = @filename";
                     command.Parameters.Clear();
                     command.Parameters.AddWithValue("@filename", backupfilename);
-                    SqlDataAdapter da;
-                    using (da = new SqlDataAdapter(command))
+                    using (SqlDataAdapter da = new SqlDataAdapter(command))
                         using (DataTable dt = new DataTable())
                         {
                             da.SelectCommand.CommandTimeout = 0;
@@ -827,7 +825,7 @@ namespace TorroZo
         public bool ServerPrincipalExists(string name)
         {
             // A null count is treated as 0.
-            return ((int?)taServerPrincipals.CountByName(name) ?? 0) > 0;
+            return (taServerPrincipals.CountByName(name) ?? 0) > 0;
         }
 
         public DsSmo.ServerPrincipalsDataTable GetServerLogins()
@@ -994,16 +992,16 @@ namespace TorroZo
                 string login_check = ServerLoginCreate(User);
                 if (login_check != "")
                 {
-                    string xUser = User.ToLower();
-                    string[] arrUser = xUser.Split(new char[] { '\\' });
-                    // yUser keeps the leading backslash so "\bob" does not match "\jimbob".
-                    string yUser = "\\" + arrUser[arrUser.Length - 1];
+                    string lowerUser = User.ToLower();
+                    string[] userParts = lowerUser.Split(new char[] { '\\' });
+                    // accountPart keeps the leading backslash so "\bob" does not match "\jimbob".
+                    string accountPart = "\\" + userParts[userParts.Length - 1];
                     foreach (DsSmo.ServerPrincipalsRow r in GetServerLogins().Rows)
                     {
                         Console.WriteLine("- " + r.name);
-                        if (r.name.ToLower() == xUser)
+                        if (r.name.ToLower() == lowerUser)
                             break;
-                        if (r.name.ToLower().EndsWith(yUser))
+                        if (r.name.ToLower().EndsWith(accountPart))
                         {
                             Console.WriteLine("found");
                             login_check = ServerLoginRename(r.name, User);
