@@ -140,7 +140,7 @@ namespace IxleRia.SolreLin
         {
             Graphics g = e.Graphics;
             int headlineWidth = System.Windows.Forms.TextRenderer.MeasureText(g, Text, HeadlineFont).Width;
-            const int Left = 6;
+            const int HeadlineIndent = 6;
             // Vertical centre of the headline text, where the top border line runs. For example,
             // a headline font 15 pixels high gives Middle 8, a border line at y 7 and a headline
             // band 18 pixels high (Middle * 2 + 2).
@@ -175,11 +175,11 @@ namespace IxleRia.SolreLin
             {
                 using (Brush br = new SolidBrush(HeadlineBackColor))
                 {
-                    // Text is indented by Left when the border is shown, so it interrupts the top
-                    // line rather than touching the corner.
+                    // Text is indented by HeadlineIndent when the border is shown, so it interrupts
+                    // the top line rather than touching the corner.
                     if (BorderVisible)
                     {
-                        g.FillRectangle(br, Left, 0, headlineWidth, Middle * 2 + 2);
+                        g.FillRectangle(br, HeadlineIndent, 0, headlineWidth, Middle * 2 + 2);
                     }
                     else
                     {
@@ -190,7 +190,7 @@ namespace IxleRia.SolreLin
 
             if (BorderVisible)
             {
-                System.Windows.Forms.TextRenderer.DrawText(g, Text, HeadlineFont, new Point(Left, 0), ForeColor);
+                System.Windows.Forms.TextRenderer.DrawText(g, Text, HeadlineFont, new Point(HeadlineIndent, 0), ForeColor);
             }
             else
             {
@@ -207,8 +207,8 @@ namespace IxleRia.SolreLin
                     g.DrawLine(pen, 0, Height - 1, Width - 1, Height - 1);
                     // The top line is drawn in two pieces that leave a gap exactly as wide as the
                     // measured headline, so the text is not crossed out.
-                    g.DrawLine(pen, 0, Middle - 1, Left - 1, Middle - 1);
-                    g.DrawLine(pen, Left + headlineWidth, Middle - 1, Width - 2, Middle - 1);
+                    g.DrawLine(pen, 0, Middle - 1, HeadlineIndent - 1, Middle - 1);
+                    g.DrawLine(pen, HeadlineIndent + headlineWidth, Middle - 1, Width - 2, Middle - 1);
                     g.DrawLine(pen, Width - 1, Middle - 1, Width - 1, Height - 1);
                 }
             }

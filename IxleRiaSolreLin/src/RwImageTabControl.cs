@@ -19,7 +19,7 @@ namespace IxleRia.SolreLin
         private Color tabBackColorSelected = Color.Empty;
         private Color tabBackColor = Color.Empty;
         private bool designMode;
-        int hOverTab = -1;
+        int hoverTab = -1;
         private ImageList imageListSelected;
         private Brush panelBackBrush;
         private Brush tabOutsideBackBrush;
@@ -181,9 +181,9 @@ namespace IxleRia.SolreLin
 
         protected override void OnMouseLeave(EventArgs e)
         {
-            if (hOverTab != -1)
+            if (hoverTab != -1)
             {
-                hOverTab = -1;
+                hoverTab = -1;
                 Invalidate();
             }
             base.OnMouseLeave(e);
@@ -194,17 +194,17 @@ namespace IxleRia.SolreLin
         /// </summary>
         protected override void OnMouseMove(MouseEventArgs e)
         {
-            int toverTab = hOverTab;
-            hOverTab = -1;
+            int previousHoverTab = hoverTab;
+            hoverTab = -1;
             for (int i = 0; i < TabCount; i++)
             {
                 if (GetTabRect(i).Contains(e.Location))
                 {
-                    hOverTab = i;
+                    hoverTab = i;
                     break;
                 }
             }
-            if (toverTab != hOverTab) Invalidate();
+            if (previousHoverTab != hoverTab) Invalidate();
             base.OnMouseMove(e);
         }
 
@@ -350,10 +350,10 @@ namespace IxleRia.SolreLin
                     {
                         case TabAlignment.Left:
                         case TabAlignment.Right:
-                            DrawTabVertical(g, tabPage, bounds, i, i == SelectedIndex, i == hOverTab);
+                            DrawTabVertical(g, tabPage, bounds, i, i == SelectedIndex, i == hoverTab);
                             break;
                         default:
-                            DrawTabHorizontal(g, tabPage, bounds, i, i == SelectedIndex, i == hOverTab);
+                            DrawTabHorizontal(g, tabPage, bounds, i, i == SelectedIndex, i == hoverTab);
                             break;
                     }
                 }
@@ -367,9 +367,7 @@ namespace IxleRia.SolreLin
 
         private void DrawTabHorizontal(Graphics g, TabPage tabPage, Rectangle bounds, int index, bool selected, bool hover)
         {
-            Rectangle tabRect = bounds;
-
-            if (selected) g.FillRectangle(tabBackBrushSelected, tabRect);
+            if (selected) g.FillRectangle(tabBackBrushSelected, bounds);
 
             if (ImageList != null)
             {
@@ -482,9 +480,7 @@ namespace IxleRia.SolreLin
 
         private void DrawTabVertical(Graphics g, TabPage tabPage, Rectangle bounds, int index, bool selected, bool hover)
         {
-            Rectangle tabRect = bounds;
-
-            if (selected) g.FillRectangle(tabBackBrushSelected, tabRect);
+            if (selected) g.FillRectangle(tabBackBrushSelected, bounds);
 
             if (ImageList != null)
             {

@@ -46,7 +46,7 @@ namespace IxleRia.SolreLin
         protected override void OnPaint(PaintEventArgs e)
         {
             // Wraps to the client width minus padding before the base label draws.
-            FormattedText = OnGetFormattedText(ClientRectangle.Width - Padding.Horizontal);
+            FormattedText = GetFormattedText(ClientRectangle.Width - Padding.Horizontal);
             painting = true;
             try
             {
@@ -73,13 +73,13 @@ namespace IxleRia.SolreLin
             }
             else if (Parent is Panel)
             {
-                maxWidth = ((Panel)Parent).Width - ((Panel)Parent).Padding.Horizontal - Padding.Horizontal;
+                maxWidth = Parent.Width - Parent.Padding.Horizontal - Padding.Horizontal;
             }
             else
             {
                 maxWidth = Parent.Width - Parent.Padding.Horizontal - Padding.Horizontal;
             }
-            FormattedText = OnGetFormattedText(maxWidth);
+            FormattedText = GetFormattedText(maxWidth);
 
             Size textSize = TextRenderer.MeasureText(FormattedText, Font);
 
@@ -102,20 +102,20 @@ namespace IxleRia.SolreLin
 
         int lastFormattedWidth = -1;
         string lastFormattedText = "";
-        private string OnGetFormattedText(int Width)
+        private string GetFormattedText(int wrapWidth)
         {
 
             // Without a usable width, the previous text is returned unwrapped.
-            if (Width <= 0) return FormattedText;
+            if (wrapWidth <= 0) return FormattedText;
             // Measuring is expensive, so the result is reused for the same width.
-            if (Width == lastFormattedWidth) return lastFormattedText;
+            if (wrapWidth == lastFormattedWidth) return lastFormattedText;
             StringBuilder result = new StringBuilder();
             StringBuilder line = new StringBuilder();
             StringBuilder linetest = new StringBuilder();
             
             using (Graphics g = this.CreateGraphics())
             {
-                int width = 0;
+                int extraLines = 0;
 
                 foreach (var word in Words)
                 {
@@ -127,14 +127,14 @@ namespace IxleRia.SolreLin
                     Size s = TextRenderer.MeasureText(g, linetest.ToString(), Font);
                     // The word does not fit on the current line: the line is committed, and a word
                     // that alone is too wide is split a character at a time.
-                    if (s.Width > Width)
+                    if (s.Width > wrapWidth)
                     {
                         if (result.Length > 0) result.AppendLine();
                         result.Append(line.ToString());
                         while (w.Length > 1)
                         {
-                            s = TextRenderer.MeasureText(g, w.ToString(), Font);
-                            if (s.Width <= Width) break;
+                            s = TextRenderer.MeasureText(g, w, Font);
+                            if (s.Width <= wrapWidth) break;
 
                             string shorten = w;
                             do
@@ -143,9 +143,9 @@ namespace IxleRia.SolreLin
                                 // still leaves the loop.
                                 if (shorten.Length <= 1) break;
                                 shorten = shorten.Substring(0, shorten.Length - 1);
-                                s = TextRenderer.MeasureText(g, shorten.ToString(), Font);
+                                s = TextRenderer.MeasureText(g, shorten, Font);
                             }
-                            while (s.Width > Width);
+                            while (s.Width > wrapWidth);
 
                             if (result.Length > 0) result.AppendLine();
                             result.Append(shorten);
@@ -166,19 +166,19 @@ namespace IxleRia.SolreLin
                 if (line.Length > 0)
                 {
                     if (result.Length > 0) result.AppendLine();
-                    // One blank line is added for each full Width that the last line overflows.
+                    // One blank line is added for each full wrap width that the last line overflows.
                     // For example, a line 250 pixels wide in a width of 100 gives (249) / 100 = 2
                     // extra lines.
-                    width += (TextRenderer.MeasureText(g, line.ToString(), Font).Width - 1) / Width;
+                    extraLines += (TextRenderer.MeasureText(g, line.ToString(), Font).Width - 1) / wrapWidth;
                     result.Append(line.ToString());
                 }
-                for(int i = 0; i < width; i++)
+                for(int i = 0; i < extraLines; i++)
                 {
                     result.AppendLine();
                 }
             }
             lastFormattedText = result.ToString();
-            lastFormattedWidth = Width;
+            lastFormattedWidth = wrapWidth;
             return lastFormattedText;
         }
     }
