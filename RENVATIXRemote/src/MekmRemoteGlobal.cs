@@ -32,15 +32,13 @@ namespace RENVATIX.Remote
             try
             {
                 permission.Assert();
-                int portNumber;
                 using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey(PORTS_REGISTRY_KEY))
                 {
                     if (regKey != null)
                     {
                         // The registry value name is the enum member name. The cast throws if the
                         // stored value is not a DWORD, for example a string.
-                        portNumber = (int)regKey.GetValue(MekmPort.ToString(), DefaultPort[Convert.ToInt32(MekmPort)]);
-                        return portNumber;
+                        return (int)regKey.GetValue(MekmPort.ToString(), DefaultPort[Convert.ToInt32(MekmPort)]);
                     }
                 }
             }
