@@ -71,10 +71,6 @@ namespace IxleRia.SolreLin
             {
                 maxWidth = ClientRectangle.Width - Padding.Horizontal;
             }
-            else if (Parent is Panel)
-            {
-                maxWidth = Parent.Width - Parent.Padding.Horizontal - Padding.Horizontal;
-            }
             else
             {
                 maxWidth = Parent.Width - Parent.Padding.Horizontal - Padding.Horizontal;
